@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Newtonsoft.Json;
-using ZalsaDex.Model;
 using System.Net.Http;
 using System.Timers;
 using System.Threading;

@@ -1,7 +1,7 @@
 namespace ZalsaDex
 {
     using Newtonsoft.Json;
-    using OkxModel;
+    using static ZalsaDex.OkxModel;
     using System;
     using System.Drawing;
     using System.Windows.Forms;

@@ -1,6 +1,4 @@
 using Microsoft.Win32;
-using ZalsaDex.Bitget;
-using ZalsaDex.Kiwoom;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -16,11 +14,9 @@ using Newtonsoft.Json.Bson;
 using System.Data.SqlClient;
 using Label = System.Windows.Forms.Label;
 using ZalsaDex;
-using PelveBexTrading;
 using System.Windows.Forms;
 using Button = System.Windows.Forms.Button;
 using CheckBox = System.Windows.Forms.CheckBox;
-using ZalsaDex.Telegram;
 
 namespace ZalsaDex
 {

@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using OkxModel;
+using static ZalsaDex.OkxModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;
