@@ -618,8 +618,13 @@ namespace ZalsaDex
                     return;
                 }
 
-                // 처리한 신호 기록 (100건 초과 시 50건 정리)
-                processedSignalIds.Add(wsData.timenow);
+                // 처리한 신호 기록, 이미 처리한 신호(timenow)는 건너뜀 (100건 초과 시 50건 정리)
+                if (!processedSignalIds.Add(wsData.timenow))
+                {
+                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messagTextBox, "[트레이딩뷰 주문] 이미 처리한 신호입니다. 무시됩니다: " + wsData.timenow);
+                    return;
+                }
                 if (processedSignalIds.Count > 100)
                 {
                     foreach (string oldId in processedSignalIds.Take(50).ToList())

@@ -515,10 +515,9 @@ namespace ZalsaDex
                     {
                         bitget.getAccountInformation();
 
-                        //자산 목록 출력
+                        //자산 목록 출력 (다시 로그인해도 중복되지 않도록 먼저 비움)
+                        assetDataGridView.Rows.Clear();
                         int addRowIndex = 0;
-                        // Rows are appended without clearing the grid first, so logging in again
-                        // adds duplicate asset rows.
                         foreach (OkxModel.OkxBalance balance in resultBalance.data)
                         {
                             foreach (OkxModel.OkxBalanceDetails coins in balance.details)

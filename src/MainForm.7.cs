@@ -41,7 +41,7 @@ namespace ZalsaDex
                 new KeyValuePair<string, string>("text", message)
             };
                     var content = new FormUrlEncodedContent(postValues);
-                    var uri = "https://api.telegram.org/bot" + _tokenValue + "/sendMessage";
+                    var uri = Constants.TELEGRAM_URL + "/bot" + _tokenValue + "/sendMessage";
 
                     using (var handler = new HttpClientHandler())
                     using (var client = new HttpClient(handler))
@@ -813,8 +813,9 @@ namespace ZalsaDex
         private int buyOrder(string orderType, string market, decimal volume, decimal price, decimal totalAmount, string holdSide, int leverage, bool isManual = false)
         {
             // Return 9 means the order was refused before being sent: trading is off for an
-            // automatic order, or there is no exchange session for a manual one. Return 1 means an
-            // exception.
+            // automatic order, there is no exchange session for a manual one, or the same order
+            // for the market was sent less than 2 seconds ago. Return 2 means the exchange
+            // rejected it. Return 1 means an exception.
             if (!isTrading && !isManual)
             {
                 return 9;
@@ -836,6 +837,12 @@ namespace ZalsaDex
                 sb.Append(totalAmount.ToString());
                 sb.Append(holdSide);
                 sb.Append(leverage.ToString());
+                if (IsDuplicateOrder(market, sb.ToString()))
+                {
+                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messagTextBox, "[중복주문] 2초 이내 동일 주문은 전송하지 않습니다. " + market);
+                    return 9;
+                }
 
                 string srcMarket = market;
                 string side = "";
@@ -893,13 +900,12 @@ namespace ZalsaDex
                 setLeverage(market, leverage.ToString() ?? "", mgnMode, holdSide);
 
                 // Code "0" means the order was accepted. A rejected order is still logged with the
-                // failure message, but it returns 0 like a success, so callers cannot tell the two
-                // apart.
+                // failure message and returns 2, as sellOrder does.
                 if (!"0".Equals(resOkxPlaceOrder.code))
                 {
                     orderType = orderType + "-실패(" + resOkxPlaceOrder.msg + ") : " + resOkxPlaceOrder.data[0].sMsg;
                     insertAutoDataGridView(orderType, market, srcMarket, price, sz, holdSide, coinAmount);
-                    return 0;
+                    return 2;
                 }
                 insertAutoDataGridView(orderType, market, srcMarket, price, sz, holdSide, coinAmount);
 

@@ -503,7 +503,7 @@ namespace ZalsaDex
                 using (HttpClient client = new HttpClient())
                 {
                     client.Timeout = TimeSpan.FromSeconds(5); // API 호출 타임아웃 설정
-                    using (var response = await client.PostAsync("https://api.licenseserver.example/client/checkApproveKey", sendData))
+                    using (var response = await client.PostAsync(Constants.LICENSE_URL + "/client/checkApproveKey", sendData))
                     {
                         using (HttpContent content = response.Content)
                         {
@@ -610,7 +610,7 @@ namespace ZalsaDex
                 using (HttpClient client = new HttpClient())
                 {
                     client.Timeout = TimeSpan.FromSeconds(5); // API 호출 타임아웃 설정
-                    using (var response = await client.PostAsync("https://api.licenseserver.example/client/checkAppVersion", sendData))
+                    using (var response = await client.PostAsync(Constants.LICENSE_URL + "/client/checkAppVersion", sendData))
                     {
                         using (HttpContent content = response.Content)
                         {
@@ -644,7 +644,7 @@ namespace ZalsaDex
                 using (HttpClient client = new HttpClient())
                 {
                     client.Timeout = TimeSpan.FromSeconds(5); // API 호출 타임아웃 설정
-                    using (var response = await client.PostAsync("https://api.licenseserver.example/client/getApproveKeyValid", sendData))
+                    using (var response = await client.PostAsync(Constants.LICENSE_URL + "/client/getApproveKeyValid", sendData))
                     {
                         using (HttpContent content = response.Content)
                         {
@@ -759,9 +759,7 @@ namespace ZalsaDex
                         //매도 완료된 자동매매 상태 변경
                         if (sellResult == 0 || sellResult == 2)
                         {
-                            // Matches on instrument only, not position side, so with both a long
-                            // and a short open only the first order record is changed.
-                            OrderModel orderData = Common.orderList.Find(o => o.종목코드.Equals(종목코드));
+                            OrderModel orderData = Common.orderList.Find(o => o.종목코드.Equals(종목코드) && o.포지션.Equals(포지션));
                             if (orderData != null)
                             {
                                 orderData.매매가능수량 = "0";

@@ -274,7 +274,7 @@ namespace ZalsaDex
             // always match. The format is UTC with milliseconds, for example
             // 2024-01-02T03:04:05.678Z.
             var timestamp = DateTimeOffset.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
-            var strUrl = "https://www.okx.com" + url;
+            var strUrl = Constants.OKX_REST_URL + url;
             // The signed text is timestamp, method, path and body joined with no separators. The
             // query string already sits inside url, so every caller passes an empty queryString
             // and the query is signed as part of the path.
@@ -305,7 +305,7 @@ namespace ZalsaDex
         private string requestAPI(HttpMethod httpMethod, string url, string queryString, string body)
         {
             var timestamp = DateTimeOffset.UtcNow.ToString("yyyy-MM-ddTHH:mm:ss.fffZ");
-            var strUrl = "https://www.okx.com" + url;
+            var strUrl = Constants.OKX_REST_URL + url;
             // GET requests have an empty body, so only the timestamp, method and path-with-query
             // are signed.
             var preHash = timestamp + httpMethod.Method + url + queryString + body;
@@ -458,7 +458,7 @@ namespace ZalsaDex
                 // blocks start a new connection.
                 using (publicWebSocket = new ClientWebSocket())
                 {
-                    var serverUri = new Uri("wss://ws.okx.com:8443/ws/v5/public");
+                    var serverUri = new Uri(Constants.OKX_WS_URL + "/ws/v5/public");
                     await publicWebSocket.ConnectAsync(serverUri, CancellationToken.None);
                     string request = json;
                     var bytesToSend = new ArraySegment<byte>(Encoding.UTF8.GetBytes(request));
@@ -591,7 +591,7 @@ namespace ZalsaDex
                 Console.WriteLine("json==============login");
                 using (privateWebSocket = new ClientWebSocket())
                 {
-                    var serverUri = new Uri("wss://ws.okx.com:8443/ws/v5/private");
+                    var serverUri = new Uri(Constants.OKX_WS_URL + "/ws/v5/private");
                     await privateWebSocket.ConnectAsync(serverUri, CancellationToken.None);
                     string request = json;
                     var bytesToSend = new ArraySegment<byte>(Encoding.UTF8.GetBytes(request));
