@@ -382,10 +382,10 @@ namespace ZalsaDex
         /// </summary>
         private void btnViewAccessKey_Click(object sender, EventArgs e)
         {
-            // When the key is visible, the box holds the real value and may have been edited, so
-            // it is copied back before masking. When it is hidden, the box holds mask text and
-            // must not be read.
-            if (_accessKeyVisible) _accessKeyValue = upbitAccessKeyTextBox.Text;
+            // While the box is editable (the key is visible, or no key was masked yet) it holds
+            // the real value and may have been edited, so it is copied back before masking. When
+            // it is masked (read-only), the box holds mask text and must not be read.
+            if (!upbitAccessKeyTextBox.ReadOnly) _accessKeyValue = upbitAccessKeyTextBox.Text;
                 _accessKeyVisible = !_accessKeyVisible;
             ApplyKeyMask(upbitAccessKeyTextBox, btnViewAccessKey, _accessKeyValue, _accessKeyVisible, 8, 0);
         }
@@ -393,14 +393,14 @@ namespace ZalsaDex
         // ⑤ 보기 버튼 클릭
         private void btnViewSecretKey_Click(object sender, EventArgs e)
         {
-            if (_secretKeyVisible) _secretKeyValue = upbitSecretKeyTextBox.Text;
+            if (!upbitSecretKeyTextBox.ReadOnly) _secretKeyValue = upbitSecretKeyTextBox.Text;
                 _secretKeyVisible = !_secretKeyVisible;
             ApplyKeyMask(upbitSecretKeyTextBox, btnViewSecretKey, _secretKeyValue, _secretKeyVisible, 0, 0);
         }
 
         private void btnViewPassPhrase_Click(object sender, EventArgs e)
         {
-            if (_passPhraseVisible) _passPhraseValue = passPhraseTextBox.Text;
+            if (!passPhraseTextBox.ReadOnly) _passPhraseValue = passPhraseTextBox.Text;
                 _passPhraseVisible = !_passPhraseVisible;
             ApplyKeyMask(passPhraseTextBox, btnViewPassPhrase, _passPhraseValue, _passPhraseVisible, 0, 0);
         }
@@ -408,16 +408,15 @@ namespace ZalsaDex
         // ⑥ 보기 버튼 클릭
         private void btnViewToken_Click(object sender, EventArgs e)
         {
-            if (_tokenVisible) _tokenValue = telegramTokenTextBox.Text;
+            if (!telegramTokenTextBox.ReadOnly) _tokenValue = telegramTokenTextBox.Text;
                 _tokenVisible = !_tokenVisible;
             ApplyKeyMask(telegramTokenTextBox, btnViewToken, _tokenValue, _tokenVisible, 10, 0);
         }
 
         private void btnViewChatId_Click(object sender, EventArgs e)
         {
-            // The same copy-back rule applies: the box is read only while it shows the plain chat
-            // ID.
-            if (_chatIdVisible) _chatIdValue = telegramChatIdTextBox.Text;
+            // The same copy-back rule applies: the box is read back only while it is editable.
+            if (!telegramChatIdTextBox.ReadOnly) _chatIdValue = telegramChatIdTextBox.Text;
                 _chatIdVisible = !_chatIdVisible;
             ApplyKeyMask(telegramChatIdTextBox, btnViewChatId, _chatIdValue, _chatIdVisible, 0, 4);
         }
@@ -425,9 +424,9 @@ namespace ZalsaDex
         // APPROVE KEY 보기 버튼 이벤트
         private void btnViewApproveKey_Click(object sender, EventArgs e)
         {
-            // The edited approve key is captured only while it is visible. Otherwise the stored
-            // field stays unchanged.
-            if (_approveKeyVisible) _approveKeyValue = approveKeyTextBox.Text;
+            // The edited approve key is captured only while the box is editable. Otherwise the
+            // stored field stays unchanged.
+            if (!approveKeyTextBox.ReadOnly) _approveKeyValue = approveKeyTextBox.Text;
             _approveKeyVisible = !_approveKeyVisible;
             ApplyKeyMask(approveKeyTextBox, btnViewApproveKey, _approveKeyValue, _approveKeyVisible, 3, 0);
         }

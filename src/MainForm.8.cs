@@ -447,7 +447,7 @@ namespace ZalsaDex
             }
         }
 
-        private void accountSearchButton_Click(object sender, EventArgs e)
+        private void requestAccount_Click(object sender, EventArgs e)
         {
             requestAccount();
             requestAccount2();

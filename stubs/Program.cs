@@ -22,6 +22,7 @@
 //   Okx:FeeRate       fee per fill as a fraction of notional (default 0, e.g. 0.0005)
 //   Telegram:Token    the only bot token that is accepted    (default "stub-token")
 //   License:AppVersion newest program version               (default "1.2.5")
+//   Stub:ParentPid    optional: the stand-in exits once this process is gone (used by the tests)
 //
 // All state lives in memory and is lost when the process ends.
 
@@ -57,6 +58,21 @@ app.MapPost("/stub/price", async (HttpContext ctx) =>
 });
 app.MapGet("/stub/state", () => Results.Json(okx.State(), Json.Options));
 app.MapGet("/stub/telegram", () => Results.Json(others.TelegramMessages(), Json.Options));
+
+// 테스트가 띄운 경우: 부모 프로세스가 끝나면 같이 종료
+if (int.TryParse(config["Stub:ParentPid"], out int parentPid))
+{
+    _ = Task.Run(async () =>
+    {
+        while (true)
+        {
+            try { using var p = System.Diagnostics.Process.GetProcessById(parentPid); if (p.HasExited) break; }
+            catch (ArgumentException) { break; }
+            await Task.Delay(1000);
+        }
+        app.Lifetime.StopApplication();
+    });
+}
 
 app.Run();
 
