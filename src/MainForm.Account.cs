@@ -106,7 +106,7 @@ namespace ZalsaDex
                 //주문가능금액 (USDT)
                 OkxModel.ResOkxBalance resBalance = bitget.getAllAccountBalance();
                 if (!"0".Equals(resBalance.code)) throw new Exception("[getAllAccountBalance]" + resBalance.msg);
-                decimal usdt = resBalance.data.SelectMany(b => b.details).FirstOrDefault(d => "USDT".Equals(d.ccy))?.eq ?? 0;
+                decimal usdt = resBalance.data.SelectMany(b => b.details).FirstOrDefault(d => "USDT".Equals(d.ccy))?.availBal ?? 0;
                 amountLabel1.Text = string.Format("{0:G8}", usdt);
             }
             catch (Exception ex)

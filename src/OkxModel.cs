@@ -405,6 +405,7 @@ namespace ZalsaDex
         {
             public string ccy { get; set; }
             public decimal eq { get; set; }
+            public decimal availBal { get; set; }
         }
         public class ResBitgetAsset
         {
