@@ -418,11 +418,12 @@ namespace ZalsaDex
                             decimal sellRate = ((sellingPrice - buyingPrice) / buyingPrice) * currLever * 100;
                             if ("short".Equals(gridPosition)) sellRate = sellRate * -1; //숏포지션의 수익률은 거꾸로 계산
 
-                            // Sells the whole sellable quantity at the signal price. Results 0 and
-                            // 2 are both treated as accepted; any other result leaves the grid and
-                            // order list unchanged.
+                            // Sells the whole sellable quantity at the signal price. An accepted
+                            // sell (0) has already refreshed the grid and order list from the
+                            // exchange, so row i may now hold another position; only a refused
+                            // sell (2) is marked here, and any other result leaves them unchanged.
                             int sellResult = sellOrder("매도주문(트레이딩뷰)", InstId, selableAmt, sellingPrice, gridPosition, false);
-                            if(sellResult == 0 || sellResult == 2)
+                            if(sellResult == 2)
                             {
                                 // Zeroes the tradable quantity on the cached order and on the grid
                                 // row right away. A repeated close signal therefore finds nothing

@@ -121,7 +121,11 @@ namespace ZalsaDex
                                     // The held purchase amount is read from display text, so the
                                     // thousands separators are removed before parsing.
                                     purchasePriceBefore = decimal.Parse(stockDataGridView["잔고_매입금액", rowindex].Value.ToString().Replace(",", ""));
-                                    tradingViewBuyCount = int.Parse(stockDataGridView["잔고_트레이딩뷰매수횟수", rowindex].Value.ToString().Replace(",", ""));
+                                    // The count comes from the saved order when there is one: a
+                                    // split buy updates the order, and the grid only catches up on
+                                    // the next balance refresh.
+                                    OrderModel savedOrder = Common.orderList.Find(o => o.종목코드.Equals(종목코드) && o.포지션.Equals(wsData.position));
+                                    tradingViewBuyCount = int.Parse((savedOrder?.트레이딩뷰매수횟수 ?? stockDataGridView["잔고_트레이딩뷰매수횟수", rowindex].Value.ToString()).Replace(",", ""));
                                     // A fixed USDT amount per additional buy; when the percent
                                     // option is selected it is replaced by a share of the current
                                     // purchase amount.
@@ -570,7 +574,7 @@ namespace ZalsaDex
                                     "포지션모드 변경", MessageBoxButtons.YesNo);
                                 // OKX rejects the mode change while positions or open orders
                                 // exist, which is why the message asks that they be cleared first.
-                                if (result == DialogResult.Yes && Application.MessageLoop)
+                                if (result == DialogResult.Yes)
                                 {
                                     string thisParam = JsonConvert.SerializeObject(new Dictionary<string, object>()
                                     {

@@ -405,18 +405,15 @@ namespace ZalsaDex
                     return;
                 }
 
-                // A failed login on the private stream starts the order subscription again; a
-                // successful login reply carries no order data and is dropped.
+                // A successful login on the private stream (also after a reconnect) starts the order
+                // subscription; the login reply itself carries no order data and is dropped.
                 if (resultMessage.IndexOf("login") > -1)
                 {
-                    if (resultMessage.IndexOf("error") > -1)
+                    if (resultMessage.IndexOf("error") == -1)
                     {
                         bitget.getPrivateWebSocketOrder();
                     }
-                    else
-                    {
-                        return;
-                    }
+                    return;
                 }
 
                 if (string.IsNullOrEmpty(resultMessage))

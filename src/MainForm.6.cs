@@ -558,16 +558,8 @@ namespace ZalsaDex
                     // on the FormClosed save.
                     saveOrder();
 
-                    // When a message loop is running, Application.Exit closes the forms normally.
-                    // Without a loop, the process is ended directly with exit code 1.
-                    if (Application.MessageLoop)
-                    {
-                        Application.Exit();
-                    }
-                    else
-                    {
-                        Environment.Exit(1);
-                    }
+                    // Application.Exit closes the forms normally and ends Program.Main's loop.
+                    Application.Exit();
 
                     sendTelegramMessage("자동매매 프로그램이 종료되었습니다.");
                 }

@@ -103,7 +103,9 @@ namespace ZalsaDex
         private void allSellStock(string sellType, bool isManual = false)
         {
             int cnt = 0;
-            for (int i = 0; i < stockDataGridView.RowCount; i++)
+            // Rows are walked from the end: an accepted sell refreshes the grid, and a closed
+            // position's row then drops out without moving the rows still to be sold.
+            for (int i = stockDataGridView.RowCount - 1; i >= 0; i--)
             {
                 string 종목코드 = stockDataGridView["잔고_종목코드", i].Value.ToString();
                 string 종목명 = stockDataGridView["잔고_종목명", i].Value.ToString();
@@ -141,9 +143,10 @@ namespace ZalsaDex
                     }
                     int result = sellOrder("매도주문(" + sellType + ")", 종목코드, 매매가능수량, 현재가, 포지션, isManual);
                     cnt += 1;
-                    // Results 0 and 2 are both treated as an order that was sent, so the remaining
-                    // quantity is reduced.
-                    if (result == 0 || result == 2)
+                    // An accepted sell (0) has already refreshed the grid and order list from the
+                    // exchange; only a refused sell (2) is marked here, reducing the remaining
+                    // quantity.
+                    if (result == 2)
                     {
                         OrderModel order = Common.orderList.Find(o => o.종목코드.Equals(종목코드) && o.포지션.Equals(포지션));
                         if (order != null)
@@ -486,16 +489,10 @@ namespace ZalsaDex
             {
                 if (MessageBox.Show("보유자산의 전체종목을 " + this.allSellNumericUpDown.Value.ToString() + "% 매도하시겠습니까?", "전체종목매도", MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
-                    // MessageLoop is true only on a thread that is running a WinForms message
-                    // loop.
-                    if (Application.MessageLoop)
-                    {
-                        // WinForms app
-                        allSellStock("전체종목매도", true);
-                        CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                        CommonFunction.WriteMessage(messagTextBox, "전체종목매도가 실행되었습니다.");
-                        sendTelegramMessage("전체종목매도가 실행되었습니다. ");
-                    }
+                    allSellStock("전체종목매도", true);
+                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messagTextBox, "전체종목매도가 실행되었습니다.");
+                    sendTelegramMessage("전체종목매도가 실행되었습니다. ");
                 }
             }
         }
@@ -651,7 +648,9 @@ namespace ZalsaDex
                                 if (잔고수량 > 0)
                                 {
                                     int result = sellOrder("매도주문(강제청산)", 종목코드, 잔고수량, 현재가, 포지션);
-                                    if (result == 0 || result == 2)
+                                    // An accepted sell (0) has already refreshed the grid and order
+                                    // list, so row i may be gone; only a refused sell (2) is marked.
+                                    if (result == 2)
                                     {
                                         OrderModel order = Common.orderList.Find(o => o.종목코드.Equals(종목코드) && o.포지션.Equals(포지션));
                                         if (order != null)
@@ -660,7 +659,7 @@ namespace ZalsaDex
                                         }
                                         stockDataGridView["잔고_가능수량", i].Value = ("0");
                                     }
-                                    else
+                                    else if (result != 0)
                                     {
                                         CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
                                         CommonFunction.WriteMessage(messagTextBox, "자동주문(강제청산) 매도주문이 실패하였습니다.");
@@ -709,10 +708,11 @@ namespace ZalsaDex
                                         if (buyCancelDirectCheckBox.Checked == true)
                                         {
                                             // Re-sends the cancelled quantity as a market order.
-                                            // The amount is quantity times the old order price,
-                                            // and buyOrder converts that amount back into
-                                            // contracts.
-                                            buyOrder("시장가매수", 종목코드, 미체결수량, 주문가격, 미체결수량 * 주문가격, 포지션, 레버리지);
+                                            // The amount is contracts times contract value times
+                                            // the old order price, and buyOrder converts that
+                                            // amount back into contracts.
+                                            decimal 계약가치 = Common.marketList.Find(o => o.instId.Equals(종목코드)).ctVal;
+                                            buyOrder("시장가매수", 종목코드, 미체결수량, 주문가격, 미체결수량 * 계약가치 * 주문가격, 포지션, 레버리지);
                                         }
                                         break;
                                     }

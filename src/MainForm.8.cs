@@ -749,9 +749,7 @@ namespace ZalsaDex
                         "\n\r" +
                         "\n\r해당종목을 전체매도 하시겠습니까 ? ",
                         "수동매도(Close)", MessageBoxButtons.YesNo);
-                    // Application.MessageLoop is checked so an order is never placed once the
-                    // message loop has ended, e.g. while the form is closing.
-                    if (result == DialogResult.Yes && Application.MessageLoop)
+                    if (result == DialogResult.Yes)
                     {
                         // Passes the whole available quantity at the displayed current price, and
                         // isManual lets the close run even while automatic trading is stopped.
@@ -818,7 +816,7 @@ namespace ZalsaDex
                         "\n\r" +
                         "\n\r해당종목을 매수 하시겠습니까 ? ",
                         "수동매수(Open)", MessageBoxButtons.YesNo);
-                    if (result == DialogResult.Yes && Application.MessageLoop)
+                    if (result == DialogResult.Yes)
                     {
                         buyOrder("수동매수(Open)", 종목코드, 수량, 현재가, buyOrderOnceAmount, 포지션, 레버리지, true);
                     }

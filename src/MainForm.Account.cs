@@ -366,7 +366,7 @@ namespace ZalsaDex
                     "\n\r" +
                     "\n\r해당종목을 매수 하시겠습니까 ? ",
                     "수동매수(Open)", MessageBoxButtons.YesNo);
-                if (result == DialogResult.Yes && Application.MessageLoop)
+                if (result == DialogResult.Yes)
                 {
                     buyOrder("수동매수(Open)", 종목코드, buyOrderOnceAmount / 현재가, 현재가, buyOrderOnceAmount, 포지션, 레버리지, true);
                 }

@@ -387,9 +387,8 @@ namespace ZalsaDex
                     return;
                 }
                 List<string> list = new List<string>();
-                // BTC-USDT-SWAP is always added here, though the initial subscription in
-                // getPublicWebSocketMarket does not include it. Duplicates from the two coin lists
-                // are sent as they are.
+                // BTC-USDT-SWAP is always added here, as in the initial subscription in
+                // getPublicWebSocketMarket. Duplicates from the two coin lists are sent as they are.
                 list.Add("BTC-USDT-SWAP");
                 for (int i = 0; i < Common.coinAccountList.Count; ++i)
                 {
@@ -431,6 +430,8 @@ namespace ZalsaDex
             try
             {
                 List<string> list = new List<string>();
+                // BTC-USDT-SWAP feeds the BTC change label, with or without a holding in it.
+                list.Add("BTC-USDT-SWAP");
                 for (int i = 0; i < Common.coinAccountList.Count; ++i)
                 {
                     list.Add(Common.coinAccountList[i]);
