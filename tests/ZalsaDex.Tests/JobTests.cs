@@ -522,11 +522,20 @@ namespace ZalsaDex.Tests
                 Assert.True(C<Button>(f, "loginButton").Enabled);
                 Asked("OKX 로그인에 실패하였습니다");
 
+                // 포지션모드 변경을 거절하면 로그인 중단, 다시 로그인해도 자산은 한 번만
+                TestHost.Set(f, "_accessKeyValue", TestHost.Key);
+                TestHost.Answer = DialogResult.No;
+                Handler(f, "loginButton_Click");
+                TestHost.Answer = DialogResult.Yes;
+                Assert.False(Common.isLogin);
+                Assert.Equal("net_mode", (string)TestHost.State()["posMode"]);
+
                 With(f, "searchAccountTermCheckBox", true, "searchAccountTermNumericUpDown", 2);
                 Login(f);
                 Asked("헤지모드(Hedge mode) 로 변경하시겠습니까?");
                 Assert.Equal("long_short_mode", (string)TestHost.State()["posMode"]);
                 var assets = Grid(f, "assetDataGridView");
+                Assert.Equal(TestHost.State()["balance"].Count(), assets.RowCount);
                 Assert.Equal((decimal)TestHost.State()["balance"]["USDT"]["eq"], Convert.ToDecimal(assets["자산_잔액", Row(assets, "자산_타입", "USDT")].Value));
                 Assert.Equal(Math.Min(100, TestHost.State()["history"].Count()), Grid(f, "closeListDataGridView").RowCount);
                 var timer = C<System.Windows.Forms.Timer>(f, "accountTimer");
@@ -709,6 +718,13 @@ namespace ZalsaDex.Tests
                 ClickCell(stock, "잔고_매수", Row(stock, "잔고_종목코드", Eth));
                 Asked("수동매수(Open)");
                 Assert.Equal("1.28", Pos(Eth, "long"));
+
+                // 숏을 청산해도 같은 종목 롱의 주문기록은 그대로
+                Hold(Eth, "short", "1", "3500");
+                TestHost.Call(f, "requestAccount2");
+                ClickCell(stock, "잔고_매도", Row(stock, "잔고_포지션", "short"));
+                Assert.Null(Position(Eth, "short"));
+                Assert.Equal("1.28", Common.orderList.Single(o => o.종목코드 == Eth && o.포지션 == "long").매매가능수량);
 
                 TestHost.Answer = DialogResult.No;
                 ClickCell(stock, "잔고_매도", Row(stock, "잔고_종목코드", Eth));
