@@ -805,8 +805,8 @@ namespace ZalsaDex
                                                     {
                                                         // Percent mode sells a share of the held quantity,
                                                         // not of the available quantity. It is computed in
-                                                        // double and parsed back to decimal. For example, 7
-                                                        // held at 30% gives 2.1.
+                                                        // double and parsed back to decimal; sellOrder rounds
+                                                        // it down to the lot.
                                                         sellQuantity = decimal.Parse(((double)(double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideCountNumericUpDown1.Value * 0.01)).ToString() ?? "");
                                                     }
                                                     else

@@ -127,8 +127,8 @@ namespace ZalsaDex
                         if (sellPer != 100)
                         {
                             // For a partial sale, the sellable quantity is scaled by the
-                            // percentage. For example, 80% of 2.5 gives 2.0. The scaled amount is
-                            // not rounded here.
+                            // percentage. For example, 80% of 2.5 gives 2.0. sellOrder rounds the
+                            // scaled amount down to the lot.
                             매매가능수량 = (decimal)(double.Parse(stockDataGridView["잔고_가능수량", i].Value.ToString().Replace(",", "")) * (sellPer * 0.01));
                             _ = (decimal)(pv * (sellPer * 0.01));
                         }

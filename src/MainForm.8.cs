@@ -165,6 +165,11 @@ namespace ZalsaDex
                     optionType = optionType.Split(':')[0];
                 }
 
+                // 매도수량을 종목의 lotSz 단위로 내림 (전량 청산 수량은 그대로)
+                OkxTicker okxTicker = Common.marketList.Find(o => o.instId.Equals(market));
+                decimal lotSz = okxTicker.lotSz;
+                volume = decimal.Truncate(volume / lotSz) * lotSz;
+
                 IDictionary<string, object> requestBodyMap = new Dictionary<string, object>
                 {
                     { "instId", market },
@@ -177,13 +182,8 @@ namespace ZalsaDex
                     { "clOrdId", Guid.NewGuid().ToString("N").Substring(0, 32) }
                 };
                 var jsonBody = JsonConvert.SerializeObject(requestBodyMap);
-                // The order goes out before the instrument lookup below, so a missing entry in
-                // Common.marketList throws after the order was already sent and the catch reports
-                // code 1 even though the exchange may have accepted it.
                 OkxModel.ResOkxPlaceOrder res = JsonConvert.DeserializeObject<OkxModel.ResOkxPlaceOrder>(bitget.setPlaceOrder(jsonBody));
 
-                OkxTicker okxTicker = Common.marketList.Find(o => o.instId.Equals(market));
-                decimal lotSz = okxTicker.lotSz;
                 decimal ctVal = okxTicker.ctVal;
                 decimal coinAmount = CalcCoinAmount(volume, price, ctVal, lotSz);    //계산된 코인 수량
 

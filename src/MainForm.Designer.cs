@@ -415,6 +415,9 @@ namespace ZalsaDex
             autoStartCheckBox.CheckedChanged += autoStartCheckBox_CheckedChanged;
             divideCheckBox.CheckedChanged += divideCheckBox_CheckedChanged;
             waterCheckBox.CheckedChanged += waterCheckBox_CheckedChanged;
+            waterUpCheckBox.CheckedChanged += waterCheckBox_CheckedChanged;
+            divideLossCheckBox.CheckedChanged += waterCheckBox_CheckedChanged;
+            tradingviewCheckBox.CheckedChanged += waterCheckBox_CheckedChanged;
             buyTime2CheckBox.CheckedChanged += buyTime2CheckBox_CheckedChanged;
             searchTextBox.TextChanged += searchTextBox_TextChanged;
             searchTextBox2.TextChanged += searchTextBox2_TextChanged;

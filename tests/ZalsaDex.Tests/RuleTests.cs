@@ -55,12 +55,12 @@ namespace ZalsaDex.Tests
             Form.Dispose();
         }
 
-        /// <summary>Opens 1 SOL contract at 100 with leverage 10 and refreshes the grid.</summary>
-        public Rig Open(string side)
+        /// <summary>Opens sz SOL contracts (1 by default) at 100 with leverage 10 and refreshes the grid.</summary>
+        public Rig Open(string side, string sz = "1")
         {
             TestHost.SetPrice(Sol, "100");
             TestHost.Api.setLeverage(JsonConvert.SerializeObject(new { instId = Sol, lever = "10", mgnMode = "isolated", posSide = side }));
-            TestHost.Api.setPlaceOrder(JsonConvert.SerializeObject(new { instId = Sol, tdMode = "isolated", side = side == "long" ? "buy" : "sell", posSide = side, ordType = "market", sz = "1" }));
+            TestHost.Api.setPlaceOrder(JsonConvert.SerializeObject(new { instId = Sol, tdMode = "isolated", side = side == "long" ? "buy" : "sell", posSide = side, ordType = "market", sz }));
             Sync();
             seen = Orders().Count;
             return this;
@@ -225,13 +225,14 @@ namespace ZalsaDex.Tests
         }
 
         /// <summary>
-        /// Divided profit sells take the stage of the saved count (a share of the held quantity),
-        /// and after one the remaining quantity is sold once the rate falls below the reset rate.
+        /// Divided profit sells take the stage of the saved count (a share of the held quantity,
+        /// rounded down to the lot, that the exchange accepts), and after one the remaining
+        /// quantity is sold once the rate falls below the reset rate.
         /// </summary>
         [Fact]
         public void DividedProfitSellStagesAndReset()
         {
-            using (var rig = new Rig().Open("long"))
+            using (var rig = new Rig().Open("long", "2.06"))
             {
                 rig.With("autoSellAllCheckBox", true, "divideCheckBox", true, "divideRadioButton1", true,
                     "divideCheckBox1", true, "divideRateNumericUpDown1", 10, "divideCountNumericUpDown1", 30,
@@ -241,13 +242,13 @@ namespace ZalsaDex.Tests
                 rig.Tick(100.4m);
                 Assert.Empty(rig.NewOrders());
                 rig.Tick(101);
-                Assert.Equal(new[] { "sell long 0.3" }, rig.NewOrders());
-                Assert.Equal("0.7", rig.Cell("잔고_가능수량"));
+                Assert.Equal(new[] { "sell long 0.61" }, rig.NewOrders());
+                Assert.Equal("1.45", rig.Cell("잔고_가능수량"));
                 rig.Tick(102);
-                Assert.Equal(new[] { "sell long 0.35" }, rig.NewOrders());
+                Assert.Equal(new[] { "sell long 0.72" }, rig.NewOrders());
                 Assert.Equal("2", Rig.Saved().분할매도횟수);
                 rig.Tick(100.4m);
-                Assert.Equal(new[] { "sell long 0.35" }, rig.NewOrders());
+                Assert.Equal(new[] { "sell long 0.73" }, rig.NewOrders());
                 Assert.Empty(TestHost.State()["positions"]);
             }
         }

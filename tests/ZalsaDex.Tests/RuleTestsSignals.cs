@@ -232,7 +232,10 @@ namespace ZalsaDex.Tests
             Assert.Equal(7m, TestHost.Get<NumericUpDown>(rig.Form, "tradingviewMaxCountNumericUpDown").Value);
         }
 
-        /// <summary>Saved settings hold every secret encrypted (isEncrypted, version 2) and a new window loads them back with the other settings.</summary>
+        /// <summary>
+        /// Saved settings hold every secret encrypted (isEncrypted, version 2) and a new window loads
+        /// them back with the other settings; a group saved unticked (불타기) follows its box after.
+        /// </summary>
         [Fact]
         public void SettingsSavedEncryptedAndLoaded()
         {
@@ -241,7 +244,16 @@ namespace ZalsaDex.Tests
             foreach (string secret in Secrets) Assert.DoesNotContain(secret, text);
             Assert.True((bool)json["isEncrypted"]);
             Assert.Equal(2, (int)json["configVersion"]);
-            using (var rig = new Rig(login: false, fresh: false)) AssertLoaded(rig);
+            using (var rig = new Rig(login: false, fresh: false))
+            {
+                AssertLoaded(rig);
+                var stage = TestHost.Get<CheckBox>(rig.Form, "waterUpCheckBox1");
+                Assert.False(stage.Enabled);
+                rig.With("waterUpCheckBox", true);
+                Assert.True(stage.Enabled);
+                rig.With("waterUpCheckBox", false);
+                Assert.False(stage.Enabled);
+            }
             File.Delete(Constants.CONFIG_FILE_PATH);
         }
 
