@@ -25,6 +25,10 @@ namespace ZalsaDex
         private ClientWebSocket publicWebSocket;
         private ClientWebSocket businessWebSocket;
         private ClientWebSocket privateWebSocket;
+        // True from a connect until its receive loop ends without an error; while it holds, a
+        // failed ping leaves the reconnect to that loop, so only one connection runs per socket.
+        private bool publicLoopRunning;
+        private bool privateLoopRunning;
         public OkxAPI(string accessKey, string secretKey, string passPhrase)
         {
             httpClient = new MyHttpClient(accessKey, secretKey, passPhrase);
@@ -191,7 +195,7 @@ namespace ZalsaDex
 
         public ResOkxOrder getHistoryOrders()
         {
-            String url = "/api/v2/mix/order/orders-history?productType=USDT-FUTURES";
+            String url = "/api/v5/trade/orders-history?instType=SWAP";
             string queryString = "";
             string body = "";
             string res = requestAPI(HttpMethod.Get, url, queryString, body);
@@ -282,7 +286,9 @@ namespace ZalsaDex
             //sign
             var secretBytes = Encoding.ASCII.GetBytes(httpClient.SecretKey);
             var preHashBytes = Encoding.ASCII.GetBytes(preHash);
-            var hashedBytes = new HMACSHA256(secretBytes).ComputeHash(preHashBytes);
+            byte[] hashedBytes;
+            using (var hmac = new HMACSHA256(secretBytes))
+                hashedBytes = hmac.ComputeHash(preHashBytes);
             var hash = Convert.ToBase64String(hashedBytes);
             // 发送
             var requestMessage = new HttpRequestMessage(httpMethod, new Uri(strUrl));
@@ -312,7 +318,9 @@ namespace ZalsaDex
             //sign
             var secretBytes = Encoding.ASCII.GetBytes(httpClient.SecretKey);
             var preHashBytes = Encoding.ASCII.GetBytes(preHash);
-            var hashedBytes = new HMACSHA256(secretBytes).ComputeHash(preHashBytes);
+            byte[] hashedBytes;
+            using (var hmac = new HMACSHA256(secretBytes))
+                hashedBytes = hmac.ComputeHash(preHashBytes);
             var hash = Convert.ToBase64String(hashedBytes);
             // 发送
             var requestMessage = new HttpRequestMessage(httpMethod, new Uri(strUrl));
@@ -429,6 +437,7 @@ namespace ZalsaDex
         {
             try
             {
+                publicLoopRunning = true;
                 List<string> list = new List<string>();
                 // BTC-USDT-SWAP feeds the BTC change label, with or without a holding in it.
                 list.Add("BTC-USDT-SWAP");
@@ -486,10 +495,12 @@ namespace ZalsaDex
                         } while (!response.EndOfMessage);
 
                         // A Close frame ends the loop without passing anything on. The method then
-                        // returns normally, so no reconnect is scheduled from the catch block.
+                        // returns normally, so no reconnect is scheduled from the catch block; the
+                        // next failed ping connects again.
                         if (response.MessageType == WebSocketMessageType.Close)
                         {
                             await publicWebSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, "Close response received", CancellationToken.None);
+                            publicLoopRunning = false;
                             return;
                         }
 
@@ -505,6 +516,7 @@ namespace ZalsaDex
                         }
                     }
                 }
+                publicLoopRunning = false;
             }
             catch (Exception ex)
             {
@@ -537,9 +549,12 @@ namespace ZalsaDex
             catch (Exception ex)
             {
                 Console.WriteLine("[ERROR][getPublicWebSocketPing]" + ex.Message);
-                // Any send failure, including on a closed or disposed socket, starts a new public
-                // connection.
-                getPublicWebSocketMarket(mainForm);
+                // A send failure on a closed or disposed socket starts a new public connection,
+                // unless the receive loop is still running or waiting to reconnect.
+                if (!publicLoopRunning)
+                {
+                    getPublicWebSocketMarket(mainForm);
+                }
             }
         }
 
@@ -570,7 +585,7 @@ namespace ZalsaDex
                 // For example, 1700000000123 ms becomes 1700000000.123, and the F3 format keeps
                 // exactly three digits.
                 double timestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000.0;
-                string timestampStr = timestamp.ToString("F3");
+                string timestampStr = timestamp.ToString("F3", System.Globalization.CultureInfo.InvariantCulture);
                 // Login signs a fixed GET on /users/self/verify with an empty body, not the socket
                 // URL.
                 string sign = GenerateSignature(timestampStr, "GET", "/users/self/verify", "", httpClient.SecretKey);
@@ -590,6 +605,7 @@ namespace ZalsaDex
                 dic.Add("args", arg);
                 var json = JsonConvert.SerializeObject(dic);
                 Console.WriteLine("json==============login");
+                privateLoopRunning = true;
                 using (privateWebSocket = new ClientWebSocket())
                 {
                     var serverUri = new Uri(Constants.OKX_WS_URL + "/ws/v5/private");
@@ -599,16 +615,23 @@ namespace ZalsaDex
                     await privateWebSocket.SendAsync(bytesToSend, WebSocketMessageType.Text, true, CancellationToken.None);
                     while (privateWebSocket.State == WebSocketState.Open)
                     {
-                        // Each ReceiveAsync result is passed on as it is, up to 10000 bytes,
-                        // without checking EndOfMessage.
+                        // ReceiveAsync results are joined until EndOfMessage, so a message larger
+                        // than 10000 bytes or sent in fragments reaches the handler whole.
                         var bytesReceived = new ArraySegment<byte>(new byte[10000]);
-                        var result = await privateWebSocket.ReceiveAsync(bytesReceived, CancellationToken.None);
-                        string stringSegment = Encoding.UTF8.GetString(bytesReceived.Array, 0, result.Count);
+                        var message = new System.IO.MemoryStream();
+                        WebSocketReceiveResult result;
+                        do
+                        {
+                            result = await privateWebSocket.ReceiveAsync(bytesReceived, CancellationToken.None);
+                            message.Write(bytesReceived.Array, 0, result.Count);
+                        } while (!result.EndOfMessage);
+                        string stringSegment = Encoding.UTF8.GetString(message.ToArray());
                         // Login replies, pushed order updates and any pong text all reach the same
                         // handler.
                         mainForm.Ws_OnMessage_My(stringSegment);
                     }
                 }
+                privateLoopRunning = false;
             }
             catch (Exception ex)
             {
@@ -636,8 +659,12 @@ namespace ZalsaDex
             catch (Exception ex)
             {
                 Console.WriteLine("[ERROR][getPrivateWebSocketPing]" + ex.Message);
-                // A failed ping triggers a full new login, not just a resubscribe.
-                getPrivateWebSocketLogin(mainForm);
+                // A failed ping triggers a full new login, not just a resubscribe, unless the
+                // receive loop is still running or waiting to log in again.
+                if (!privateLoopRunning)
+                {
+                    getPrivateWebSocketLogin(mainForm);
+                }
             }
         }
 

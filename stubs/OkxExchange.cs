@@ -511,6 +511,7 @@ public sealed partial class OkxExchange
                 positions = positions.Select(PositionJson).ToList(),
                 pendingOrders = orders.Where(o => o.State == "live").Select(OrderJson).ToList(),
                 history, orders = orders.Select(OrderJson).ToList(), tickers = instruments.Select(TickerJson).ToList(),
+                sockets = peers.Count,
             };
         }
     }

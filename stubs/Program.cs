@@ -7,7 +7,7 @@
 //   - signal relay websocket                    -> /relay
 // plus control/inspection calls for tests:
 //   POST /stub/price     {"instId":"BTC-USDT-SWAP","last":"65000"}  set a price, push tickers, fill crossing orders
-//   GET  /stub/state     balance, posMode, leverage, positions, pending orders, history, all orders, tickers
+//   GET  /stub/state     balance, posMode, leverage, positions, pending orders, history, all orders, tickers, open sockets
 //   GET  /stub/telegram  the recorded Telegram messages
 //
 // Start:  dotnet run --project stubs -- --urls http://127.0.0.1:PORT
@@ -105,12 +105,14 @@ namespace Stubs
 
     /// <summary>
     /// One accepted websocket. Messages to send are queued and written by a single pump task, so sends
-    /// never overlap and can be queued from inside a lock.
+    /// never overlap and can be queued from inside a lock. A message goes out in frames of at most
+    /// FrameSize bytes, as a server or proxy may split it; the client joins them.
     /// </summary>
     public sealed class WsPeer
     {
         readonly WebSocket socket;
         readonly Channel<string> outbox = Channel.CreateUnbounded<string>();
+        const int FrameSize = 512;
         public readonly string ConnId = Guid.NewGuid().ToString("N")[..8];
         public readonly HashSet<string> Tickers = new();               // public: instIds subscribed to "tickers"
         public readonly List<JsonElement> OrderSubs = new();           // private: args of "orders" subscriptions
@@ -127,7 +129,12 @@ namespace Stubs
             var pump = Task.Run(async () =>
             {
                 await foreach (var text in outbox.Reader.ReadAllAsync())
-                    await socket.SendAsync(Encoding.UTF8.GetBytes(text), WebSocketMessageType.Text, true, CancellationToken.None);
+                {
+                    byte[] bytes = Encoding.UTF8.GetBytes(text);
+                    for (int at = 0; at == 0 || at < bytes.Length; at += FrameSize)
+                        await socket.SendAsync(bytes.AsMemory(at, Math.Min(FrameSize, bytes.Length - at)), WebSocketMessageType.Text,
+                            at + FrameSize >= bytes.Length, CancellationToken.None);
+                }
             });
             try
             {
