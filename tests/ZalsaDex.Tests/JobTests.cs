@@ -937,7 +937,11 @@ namespace ZalsaDex.Tests
             }, login: false, before: TestHost.Flat);
         }
 
-        /// <summary>Job 27: the socket timer pings both websockets and connects a dropped one again at once, and its fills arrive again.</summary>
+        /// <summary>
+        /// Job 27: the socket timer pings both websockets and connects a closed one again at once (its
+        /// login timestamp dot-decimal under a comma locale), and its fills arrive again; a socket
+        /// dropped by an error is connected again once by its own loop, not a second time by a ping.
+        /// </summary>
         [Fact]
         public void Job27_KeepAlive()
         {
@@ -949,23 +953,34 @@ namespace ZalsaDex.Tests
                 var dropped = Socket(api, "privateWebSocket");
                 dropped.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
                 Assert.True(Wait(() => dropped.State == WebSocketState.Closed));
-                Tick(f, "socketTimer");
+                var culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                try { Tick(f, "socketTimer"); }
+                finally { Thread.CurrentThread.CurrentCulture = culture; }
                 Assert.True(Wait(() => Socket(api, "privateWebSocket") != dropped && Socket(api, "privateWebSocket").State == WebSocketState.Open));
                 Assert.Same(pub, Socket(api, "publicWebSocket"));
                 Assert.Equal(WebSocketState.Open, pub.State);
                 TestHost.Pump(() => false, 500);
                 Hold(Eth, "long", "1", "3500");
                 Assert.True(Wait(() => Row(Grid(f, "autoDataGridView"), "자동_구분", "매수체결(long)") >= 0, 2000), "fill after the reconnect");
+
+                int sockets = (int)TestHost.State()["sockets"];
+                Socket(api, "publicWebSocket").Abort();
+                Socket(api, "privateWebSocket").Abort();
+                Tick(f, "socketTimer");
+                TestHost.Pump(() => false, 4000);
+                Assert.True(Wait(() => (int)TestHost.State()["sockets"] == sockets, 2000), "sockets " + TestHost.State()["sockets"] + " of " + sockets);
+                Assert.True(Socket(api, "publicWebSocket").State == WebSocketState.Open && Socket(api, "privateWebSocket").State == WebSocketState.Open);
             });
         }
 
-        /// <summary>Job 28: the market grid's 종목추가 cell adds a buy target; the turnover grid's Open cell buys it after a confirmation.</summary>
+        /// <summary>Job 28: the market grid's 종목추가 cell adds a buy target; the turnover grid's Open cell buys it, with its leverage, after a confirmation.</summary>
         [Fact]
         public void Job28_GridButtons()
         {
             Run(f =>
             {
-                With(f, "buyItemUseCheckBox", true, "onceAmountNumericUpDown", 100);
+                With(f, "buyItemUseCheckBox", true, "onceAmountNumericUpDown", 100, "stockLeverageNumericUpDown", 4);
                 Handler(f, "highSearchButton_Click_1");
                 var market = Grid(f, "tickerDataGridView");
                 ClickCell(market, "종목_종목추가", Row(market, "종목_종목코드", Xrp));
@@ -976,7 +991,12 @@ namespace ZalsaDex.Tests
                 ClickCell(turnover, "거래대금_매수", Row(turnover, "거래대금_종목코드", Xrp));
                 Asked("수동매수(Open)");
                 Assert.Equal("1.66", Pos(Xrp, "long"));
-            }, before: () => TestHost.SetPrice(Xrp, "0.6"));
+                Assert.Equal("4", (string)TestHost.State()["orders"].Last()["lever"]);
+            }, before: () =>
+            {
+                TestHost.SetPrice(Xrp, "0.6");
+                TestHost.Api.setLeverage(JsonConvert.SerializeObject(new { instId = Xrp, lever = "10", mgnMode = "isolated", posSide = "long" }));
+            });
         }
 
         /// <summary>Job 29: the whole-day tick sets the buy window to 00:00-23:59 and locks the pickers; unticking unlocks them.</summary>
