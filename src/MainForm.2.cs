@@ -619,8 +619,8 @@ namespace ZalsaDex
                     return;
                 }
 
-                // 처리한 신호 기록, 이미 처리한 신호(timenow)는 건너뜀 (100건 초과 시 50건 정리)
-                if (!processedSignalIds.Add(wsData.timenow))
+                // 처리한 신호 기록, 이미 처리한 신호(timenow)는 건너뜀 (100건 초과 시 50건 정리, timenow 없는 신호는 기록하지 않음)
+                if (!string.IsNullOrEmpty(wsData.timenow) && !processedSignalIds.Add(wsData.timenow))
                 {
                     CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
                     CommonFunction.WriteMessage(messagTextBox, "[트레이딩뷰 주문] 이미 처리한 신호입니다. 무시됩니다: " + wsData.timenow);

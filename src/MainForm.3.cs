@@ -283,11 +283,10 @@ namespace ZalsaDex
                                                 }
                                                 if (reversePurchaseValue > 0 && buyPrice != 0)
                                                 {
-                                                    // The quantity is based on purchaseValue, not
-                                                    // reversePurchaseValue, so the opposite order has
-                                                    // the same quantity as the split buy while
-                                                    // reversePurchaseValue is passed separately as its
-                                                    // value.
+                                                    // buyOrder sizes the order from
+                                                    // reversePurchaseValue, the opposite order's own
+                                                    // value; amount, based on purchaseValue, only
+                                                    // enters its duplicate-order check.
                                                     decimal amount = purchaseValue / buyPrice;
                                                     if (amount > 0)
                                                     {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using Newtonsoft.Json;
@@ -50,11 +51,10 @@ namespace ZalsaDex
 
                 foreach (OkxModel.OkxTicker item in Common.marketList)
                 {
-                    // Decimal.Parse uses the current culture, unlike the invariant parse used for
-                    // fill amounts, so prices arrive as dot-decimal strings and a comma-decimal
-                    // locale may misread them.
-                    var last = item.last == null ? 1 : Decimal.Parse(item.last);
-                    var open24h = item.open24h == null ? 1 : decimal.Parse(item.open24h);
+                    // Prices arrive as dot-decimal strings, so they are parsed with the invariant
+                    // culture, as fill amounts are, whatever the locale.
+                    var last = item.last == null ? 1 : Decimal.Parse(item.last, CultureInfo.InvariantCulture);
+                    var open24h = item.open24h == null ? 1 : decimal.Parse(item.open24h, CultureInfo.InvariantCulture);
                     // Percent change over 24h, e.g. last 105, open24h 100 gives (105-100)/100*100
                     // = 5. A missing price is taken as 1; an open24h of "0" would throw and drop
                     // into the catch, ending the whole refresh.
@@ -81,9 +81,9 @@ namespace ZalsaDex
                         if (item.instId.Equals(item2.instId))
                         {
                             // 최소주문수량
-                            decimal lotSz = item2.lotSz == null ? 0M : Decimal.Parse(item2.lotSz);
+                            decimal lotSz = item2.lotSz == null ? 0M : Decimal.Parse(item2.lotSz, CultureInfo.InvariantCulture);
                             // 계약가치
-                            decimal ctVal = item2.ctVal == null ? 0M : Decimal.Parse(item2.ctVal);
+                            decimal ctVal = item2.ctVal == null ? 0M : Decimal.Parse(item2.ctVal, CultureInfo.InvariantCulture);
                             item.lotSz = lotSz;
                             item.ctVal = ctVal;
                         }
@@ -149,7 +149,7 @@ namespace ZalsaDex
                                 if (!isAdd)
                                 {
                                     // 매수종목 대상에서 누락되어 표시한것 같아 누락시 표시
-                                    var last = item.last == null ? 1 : Decimal.Parse(item.last);
+                                    var last = item.last == null ? 1 : Decimal.Parse(item.last, CultureInfo.InvariantCulture);
                                     var code = item.instId;
                                     var cur = last;
                                     var chg = item.change24h;
@@ -203,7 +203,7 @@ namespace ZalsaDex
                 int idx = 0;
                 foreach (OkxModel.OkxTicker item in Common.marketList)
                 {
-                    var last = item.last == null ? 1 : Decimal.Parse(item.last);
+                    var last = item.last == null ? 1 : Decimal.Parse(item.last, CultureInfo.InvariantCulture);
                     var cur = last;
                     var chg = item.change24h;
                     decimal? vol = item.volumn;
@@ -350,9 +350,9 @@ namespace ZalsaDex
                     if (maket.Equals(item2.instId))
                     {
                         // 최소주문수량
-                        decimal lotSz = item2.lotSz == null ? 0M : Decimal.Parse(item2.lotSz);
+                        decimal lotSz = item2.lotSz == null ? 0M : Decimal.Parse(item2.lotSz, CultureInfo.InvariantCulture);
                         // 계약가치
-                        decimal ctVal = item2.ctVal == null ? 0M : Decimal.Parse(item2.ctVal); 
+                        decimal ctVal = item2.ctVal == null ? 0M : Decimal.Parse(item2.ctVal, CultureInfo.InvariantCulture); 
                         tickerData.lotSz = lotSz;
                         tickerData.ctVal = ctVal;
                         break;

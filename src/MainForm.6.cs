@@ -541,7 +541,7 @@ namespace ZalsaDex
 
             // Centering the text both horizontally and vertically within e.Bounds keeps labels
             // aligned whatever the tab width.
-            StringFormat sf = new StringFormat() { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center };
+            using (StringFormat sf = new StringFormat() { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center })
             using (SolidBrush txt = new SolidBrush(selected ? Color.FromArgb(0, 20, 80) : SystemColors.ControlText))
                 e.Graphics.DrawString(page.Text, tab.Font, txt, e.Bounds, sf);
         }

@@ -894,10 +894,9 @@ namespace ZalsaDex
                 };
 
                 string strResp = JsonConvert.SerializeObject(json);
-                OkxModel.ResOkxPlaceOrder resOkxPlaceOrder = JsonConvert.DeserializeObject < OkxModel.ResOkxPlaceOrder>(bitget.setPlaceOrder(strResp));
-
-                // Leverage is set after the order request, whatever the order's outcome was.
+                // Leverage is set before the order request, so the order opens with it.
                 setLeverage(market, leverage.ToString() ?? "", mgnMode, holdSide);
+                OkxModel.ResOkxPlaceOrder resOkxPlaceOrder = JsonConvert.DeserializeObject < OkxModel.ResOkxPlaceOrder>(bitget.setPlaceOrder(strResp));
 
                 // Code "0" means the order was accepted. A rejected order is still logged with the
                 // failure message and returns 2, as sellOrder does.

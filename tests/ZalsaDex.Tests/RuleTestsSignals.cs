@@ -70,6 +70,9 @@ namespace ZalsaDex.Tests
                 Assert.Empty(rig.NewOrders());
                 Signal(rig, price: "100.5", timenow: "2024-01-01T00:00:01Z");
                 Assert.Equal(new[] { "buy long 0.19" }, rig.NewOrders());
+                Signal(rig, timenow: "");
+                Signal(rig, price: "100.5", timenow: "");
+                Assert.Equal(2, rig.NewOrders().Length);
             }
         }
 
