@@ -390,7 +390,7 @@ namespace ZalsaDex
             ApplyKeyMask(upbitAccessKeyTextBox, btnViewAccessKey, _accessKeyValue, _accessKeyVisible, 8, 0);
         }
 
-        // ⑤ 보기 버튼 클릭
+        // 보기 버튼 클릭
         private void btnViewSecretKey_Click(object sender, EventArgs e)
         {
             if (!upbitSecretKeyTextBox.ReadOnly) _secretKeyValue = upbitSecretKeyTextBox.Text;
@@ -405,7 +405,7 @@ namespace ZalsaDex
             ApplyKeyMask(passPhraseTextBox, btnViewPassPhrase, _passPhraseValue, _passPhraseVisible, 0, 0);
         }
 
-        // ⑥ 보기 버튼 클릭
+        // 보기 버튼 클릭
         private void btnViewToken_Click(object sender, EventArgs e)
         {
             if (!telegramTokenTextBox.ReadOnly) _tokenValue = telegramTokenTextBox.Text;

@@ -16,7 +16,7 @@ namespace ZalsaDex
 {
     public partial class MainForm : Form
     {
-        #region B.2 종목구하기
+        #region 종목구하기
         /// <summary>
         /// [종목코드] 종목코드를 구한다.
         /// </summary>
@@ -264,7 +264,7 @@ namespace ZalsaDex
         }
 #endregion
 
-#region B.2 종목명 구하기
+#region 종목명 구하기
         /// <summary>
         /// [종목코드] 종목명을 구한다.
         /// </summary>
@@ -280,7 +280,7 @@ namespace ZalsaDex
         }
         #endregion
 
-        #region B.2 종목목록(rsi)조회
+        #region 종목목록(rsi)조회
         /// <summary>
         /// [종목목록(rsi)] 종목목록(rsi)을 구한다.
         /// </summary>
@@ -323,7 +323,7 @@ namespace ZalsaDex
         }
 #endregion
 
-#region B.2 Ticker 조회
+#region Ticker 조회
         /// <summary>
         /// [Ticker] 종목를 구한다.
         /// </summary>
@@ -373,13 +373,13 @@ namespace ZalsaDex
         }
         #endregion
 
-        #region W.5 매매시작
+        #region 매매시작
         private void startButton_Click(object sender, EventArgs e)
         {
             startCondition();
         }
         #endregion
-        #region W.6 매매종료
+        #region 매매종료
         private void stopButton_Click(object sender, EventArgs e)
         {
             stopCondition();
@@ -387,7 +387,7 @@ namespace ZalsaDex
 
         #endregion
 
-        #region B.X 실시간 데이터 URL 주문정보 체크 이벤트
+        #region 실시간 데이터 URL 주문정보 체크 이벤트
         /// <summary>
         /// [실시간 데이터 URL 주문정보 체크] 
         /// </summary>
@@ -499,7 +499,7 @@ namespace ZalsaDex
         }
         #endregion
 
-        #region B.X 실시간 URL 데이터 체크 이벤트
+        #region 실시간 URL 데이터 체크 이벤트
         /// <summary>
         /// [실시간 데이터 체크 ] 
         /// </summary>

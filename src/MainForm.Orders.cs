@@ -60,7 +60,7 @@ namespace ZalsaDex
             // duplicate until the 2 seconds pass.
             DateTime now = DateTime.Now;
 
-            // 3. 전역 저장소에서 이전 주문 정보 조회
+            // 전역 저장소에서 이전 주문 정보 조회
             if (BEFORE_ORDER_STORE.TryGetValue(ticker, out OrderInfo lastOrder))
             {
                 // 현재 시간과 이전 기록 시간의 차이를 계산 (초 단위)
@@ -75,7 +75,7 @@ namespace ZalsaDex
                 }
             }
 
-            // 3. 중복이 아니거나 2초가 지났다면 최신 정보로 저장소 갱신
+            // 중복이 아니거나 2초가 지났다면 최신 정보로 저장소 갱신
             OrderInfo newOrder = new OrderInfo
             {
                 orderString = orderString,
