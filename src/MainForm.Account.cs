@@ -81,7 +81,7 @@ namespace ZalsaDex
             try
             {
                 //미체결
-                OkxModel.ResOkxOrder resOrder = bitget.getPendingOrders();
+                OkxModel.ResOkxOrder resOrder = okxApi.getPendingOrders();
                 if (!"0".Equals(resOrder.code)) throw new Exception("[getPendingOrders]" + resOrder.msg);
                 outstandingDataGridView.Rows.Clear();
                 foreach (OkxModel.OkxOrder order in resOrder.data)
@@ -104,7 +104,7 @@ namespace ZalsaDex
                 }
 
                 //주문가능금액 (USDT)
-                OkxModel.ResOkxBalance resBalance = bitget.getAllAccountBalance();
+                OkxModel.ResOkxBalance resBalance = okxApi.getAllAccountBalance();
                 if (!"0".Equals(resBalance.code)) throw new Exception("[getAllAccountBalance]" + resBalance.msg);
                 decimal usdt = resBalance.data.SelectMany(b => b.details).FirstOrDefault(d => "USDT".Equals(d.ccy))?.availBal ?? 0;
                 amountLabel1.Text = string.Format("{0:G8}", usdt);
@@ -123,9 +123,9 @@ namespace ZalsaDex
         /// <summary>
         /// 보유 포지션, 주문기록, 마감내역/통계 조회
         /// </summary>
-        private void requestAccount2()
+        private void requestPositions()
         {
-            if (InvokeRequired) { Invoke(new Action(requestAccount2)); return; }
+            if (InvokeRequired) { Invoke(new Action(requestPositions)); return; }
             if (!Common.isLogin) return;
             isAccount2 = false;
             try
@@ -137,7 +137,7 @@ namespace ZalsaDex
                     isAccountFirst = Common.marketList.Count == 0;
                 }
 
-                OkxModel.ResOkxPosition resPosition = bitget.getAllPositions();
+                OkxModel.ResOkxPosition resPosition = okxApi.getAllPositions();
                 if (!"0".Equals(resPosition.code)) throw new Exception("[getAllPositions]" + resPosition.msg);
                 List<OrderModel> orderList = new List<OrderModel>();
                 stockDataGridView.Rows.Clear();
@@ -220,7 +220,7 @@ namespace ZalsaDex
                 Common.orderList = orderList;
                 saveOrder();
                 Common.coinAccountList = orderList.Select(o => o.종목코드).Distinct().ToList();
-                bitget.sendPublicWebSocketMarket(this);
+                okxApi.sendPublicWebSocketMarket(this);
 
                 // 저장된 횟수가 단계를 이어받으므로 차단목록 해제
                 buyWaterItemList.Clear();
@@ -228,7 +228,7 @@ namespace ZalsaDex
                 divideLossItemList.Clear();
 
                 //마감내역
-                OkxModel.ResOkxOrder resHistory = bitget.getHistoryPosition();
+                OkxModel.ResOkxOrder resHistory = okxApi.getHistoryPosition();
                 if (!"0".Equals(resHistory.code)) throw new Exception("[getHistoryPosition]" + resHistory.msg);
                 closeListDataGridView.Rows.Clear();
                 foreach (OkxModel.OkxOrder history in resHistory.data)
@@ -272,7 +272,7 @@ namespace ZalsaDex
             catch (Exception ex)
             {
                 CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, $"[requestAccount2]오류가 발생하였습니다.\r\n[{ex.Message}]");
+                CommonFunction.WriteMessage(messagTextBox, $"[requestPositions]오류가 발생하였습니다.\r\n[{ex.Message}]");
             }
             finally
             {

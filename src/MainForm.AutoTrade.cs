@@ -197,7 +197,7 @@ namespace ZalsaDex
         }
 
 
-        private void daySellStop()
+        private void showBalanceSummary()
         {
             try
             {
@@ -268,7 +268,7 @@ namespace ZalsaDex
             catch (Exception ex)
             {
                 System.Console.WriteLine("-------------------------------------------");
-                System.Console.WriteLine(string.Format("[daySellStop]오류가 발생하였습니다.\r\n[{0}]", ex.Message));
+                System.Console.WriteLine(string.Format("[showBalanceSummary]오류가 발생하였습니다.\r\n[{0}]", ex.Message));
             }
         }
 
@@ -368,17 +368,17 @@ namespace ZalsaDex
             // *** Main Form 이 활성화되었을때 ***
         }
 
-        private void toolTipShowCheckBox_CheckedChanged(object sender, EventArgs e)
+        private void toolTipShowButton_Click(object sender, EventArgs e)
         {
             _toolTipEnabled = !_toolTipEnabled;
             toolTip1.Active = _toolTipEnabled;
 
             // 텍스트와 색상 변경
-            toolTipShowCheckBox.Text = _toolTipEnabled ? "도움말 ON" : "도움말 OFF";
-            toolTipShowCheckBox.FlatAppearance.BorderColor = _toolTipEnabled ? Color.FromArgb(80, 130, 190) : Color.FromArgb(140, 140, 140);
+            toolTipShowButton.Text = _toolTipEnabled ? "도움말 ON" : "도움말 OFF";
+            toolTipShowButton.FlatAppearance.BorderColor = _toolTipEnabled ? Color.FromArgb(80, 130, 190) : Color.FromArgb(140, 140, 140);
 
             // 즉시 테두리 두께 갱신
-            toolTipShowCheckBox.FlatAppearance.BorderSize = _toolTipEnabled ? 2 : 1;
+            toolTipShowButton.FlatAppearance.BorderSize = _toolTipEnabled ? 2 : 1;
         }
 
         // Auto DataGridView 에 주문정보 넣기
@@ -484,7 +484,7 @@ namespace ZalsaDex
                 }));
                 return;
             }
-            if (bitget == null) return;
+            if (okxApi == null) return;
             using (new CenterWinDialog(this))
             {
                 if (MessageBox.Show("보유자산의 전체종목을 " + this.allSellNumericUpDown.Value.ToString() + "% 매도하시겠습니까?", "전체종목매도", MessageBoxButtons.YesNo) == DialogResult.Yes)
@@ -531,9 +531,9 @@ namespace ZalsaDex
                 accountTimer.Interval = (int)searchAccountTermNumericUpDown.Value * 60 * 1000;
                 accountTimer.Start();
 
-                bitget.getPrivateWebSocketOrder();
+                okxApi.getPrivateWebSocketOrder();
                 requestAccount();
-                requestAccount2();
+                requestPositions();
             }
         }
 
@@ -558,7 +558,7 @@ namespace ZalsaDex
             timerLabel.BackColor = Color.Black;
         }
 
-        private void timer1_Tick(object sender, EventArgs e)
+        private void clockTimer_Tick(object sender, EventArgs e)
         {
             string nowYMD = DateTime.Now.ToString("MM-dd(ddd) HH:mm:ss");
             string nowYMD2 = DateTime.Now.ToString("HH:mm:ss");
@@ -586,7 +586,7 @@ namespace ZalsaDex
                 getWebSocketMy();
             }
 
-            daySellStop();      // 잔고 집계 및 평가손익 표시
+            showBalanceSummary();      // 잔고 집계 및 평가손익 표시
 
             // ===> 매수등록 시간 (초기화)
             if (buyTimeCheckBox.Checked == true && st2.Equals(nowYMD3))
@@ -820,7 +820,7 @@ namespace ZalsaDex
             {
                 return 9;
             }
-            if (isManual && bitget == null)
+            if (isManual && okxApi == null)
             {
                 CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
                 CommonFunction.WriteMessage(messagTextBox, "[수동매수 실패] 거래소에 로그인되어 있지 않습니다.");
@@ -896,7 +896,7 @@ namespace ZalsaDex
                 string strResp = JsonConvert.SerializeObject(json);
                 // Leverage is set before the order request, so the order opens with it.
                 setLeverage(market, leverage.ToString() ?? "", mgnMode, holdSide);
-                OkxModel.ResOkxPlaceOrder resOkxPlaceOrder = JsonConvert.DeserializeObject < OkxModel.ResOkxPlaceOrder>(bitget.setPlaceOrder(strResp));
+                OkxModel.ResOkxPlaceOrder resOkxPlaceOrder = JsonConvert.DeserializeObject < OkxModel.ResOkxPlaceOrder>(okxApi.setPlaceOrder(strResp));
 
                 // Code "0" means the order was accepted. A rejected order is still logged with the
                 // failure message and returns 2, as sellOrder does.
@@ -909,7 +909,7 @@ namespace ZalsaDex
                 insertAutoDataGridView(orderType, market, srcMarket, price, sz, holdSide, coinAmount);
 
                 returnResult = 0;
-                requestAccount2();
+                requestPositions();
 
                 
             }

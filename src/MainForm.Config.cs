@@ -46,8 +46,8 @@ namespace ZalsaDex
             // ReadOnly is the mask flag that ApplyKeyMask sets. A read-only box holds masked text,
             // so its field keeps the real value and is not overwritten with the masked string. An
             // editable box holds what the user typed, so it is copied.
-            if (!upbitAccessKeyTextBox.ReadOnly) _accessKeyValue = upbitAccessKeyTextBox.Text;
-            if (!upbitSecretKeyTextBox.ReadOnly) _secretKeyValue = upbitSecretKeyTextBox.Text;
+            if (!accessKeyTextBox.ReadOnly) _accessKeyValue = accessKeyTextBox.Text;
+            if (!secretKeyTextBox.ReadOnly) _secretKeyValue = secretKeyTextBox.Text;
             if (!passPhraseTextBox.ReadOnly) _passPhraseValue = passPhraseTextBox.Text;
             if (!telegramTokenTextBox.ReadOnly) _tokenValue = telegramTokenTextBox.Text;
             if (!telegramChatIdTextBox.ReadOnly) _chatIdValue = telegramChatIdTextBox.Text;
@@ -163,7 +163,7 @@ namespace ZalsaDex
                                     new JProperty("sellCancelDirectCheckBox", sellCancelDirectCheckBox.Checked),
                                     new JProperty("stockLeverageNumericUpDown", stockLeverageNumericUpDown.Value),
                                     new JProperty("buyItemUseCheckBox", buyItemUseCheckBox.Checked),
-                                    new JProperty("buyItemLevergeUseCheckBox", buyItemLevergeUseCheckBox.Checked),
+                                    new JProperty("buyItemLevergeUseCheckBox", buyItemLeverageUseCheckBox.Checked),
                                     new JProperty("exceptItemUseCheckBox", exceptItemUseCheckBox.Checked),
                                     new JProperty("divideRadioButton1", divideRadioButton1.Checked),
                                     new JProperty("divideRadioButton2", divideRadioButton2.Checked),

@@ -137,9 +137,9 @@ namespace ZalsaDex
                 // The tooltip state drives three things: whether tooltips are active, the button
                 // label, and the border. ON uses a blue 2px border, OFF uses a grey 1px border.
                 toolTip1.Active = _toolTipEnabled;
-                toolTipShowCheckBox.Text = _toolTipEnabled ? "도움말 ON" : "도움말 OFF";
-                toolTipShowCheckBox.FlatAppearance.BorderColor = _toolTipEnabled ? Color.FromArgb(80, 130, 190) : Color.FromArgb(140, 140, 140);
-                toolTipShowCheckBox.FlatAppearance.BorderSize = _toolTipEnabled ? 2 : 1;
+                toolTipShowButton.Text = _toolTipEnabled ? "도움말 ON" : "도움말 OFF";
+                toolTipShowButton.FlatAppearance.BorderColor = _toolTipEnabled ? Color.FromArgb(80, 130, 190) : Color.FromArgb(140, 140, 140);
+                toolTipShowButton.FlatAppearance.BorderSize = _toolTipEnabled ? 2 : 1;
                 //매수취소 체크
                 buyCancelCheckBox.Checked = Convert.ToBoolean(configModel.buyCancelCheckBox);
                 //매도취소 체크
@@ -225,7 +225,7 @@ namespace ZalsaDex
                 //설정 종목 사용 체크
                 buyItemUseCheckBox.Checked = Convert.ToBoolean(configModel.buyItemUseCheckBox);
                 //설정 종목 레버리지 시가총액 적용 체크
-                buyItemLevergeUseCheckBox.Checked = Convert.ToBoolean(configModel.buyItemLevergeUseCheckBox);
+                buyItemLeverageUseCheckBox.Checked = Convert.ToBoolean(configModel.buyItemLevergeUseCheckBox);
                 //제외 종목 사용 체크
                 exceptItemUseCheckBox.Checked = Convert.ToBoolean(configModel.exceptItemUseCheckBox);
                 //감소 라디오 클릭
@@ -268,8 +268,8 @@ namespace ZalsaDex
                 }
                 // Every key starts hidden after a load, whatever state it was in before.
                 _accessKeyVisible = _secretKeyVisible = _passPhraseVisible = false;
-                ApplyKeyMask(upbitAccessKeyTextBox, btnViewAccessKey, _accessKeyValue, false, 8, 0);
-                ApplyKeyMask(upbitSecretKeyTextBox, btnViewSecretKey, _secretKeyValue, false, 0, 0);
+                ApplyKeyMask(accessKeyTextBox, btnViewAccessKey, _accessKeyValue, false, 8, 0);
+                ApplyKeyMask(secretKeyTextBox, btnViewSecretKey, _secretKeyValue, false, 0, 0);
                 ApplyKeyMask(passPhraseTextBox, btnViewPassPhrase, _passPhraseValue, false, 0, 0);
                 _tokenVisible = _chatIdVisible = false;
                 ApplyKeyMask(telegramTokenTextBox, btnViewToken, _tokenValue, false, 10, 0);
@@ -385,17 +385,17 @@ namespace ZalsaDex
             // While the box is editable (the key is visible, or no key was masked yet) it holds
             // the real value and may have been edited, so it is copied back before masking. When
             // it is masked (read-only), the box holds mask text and must not be read.
-            if (!upbitAccessKeyTextBox.ReadOnly) _accessKeyValue = upbitAccessKeyTextBox.Text;
+            if (!accessKeyTextBox.ReadOnly) _accessKeyValue = accessKeyTextBox.Text;
                 _accessKeyVisible = !_accessKeyVisible;
-            ApplyKeyMask(upbitAccessKeyTextBox, btnViewAccessKey, _accessKeyValue, _accessKeyVisible, 8, 0);
+            ApplyKeyMask(accessKeyTextBox, btnViewAccessKey, _accessKeyValue, _accessKeyVisible, 8, 0);
         }
 
         // 보기 버튼 클릭
         private void btnViewSecretKey_Click(object sender, EventArgs e)
         {
-            if (!upbitSecretKeyTextBox.ReadOnly) _secretKeyValue = upbitSecretKeyTextBox.Text;
+            if (!secretKeyTextBox.ReadOnly) _secretKeyValue = secretKeyTextBox.Text;
                 _secretKeyVisible = !_secretKeyVisible;
-            ApplyKeyMask(upbitSecretKeyTextBox, btnViewSecretKey, _secretKeyValue, _secretKeyVisible, 0, 0);
+            ApplyKeyMask(secretKeyTextBox, btnViewSecretKey, _secretKeyValue, _secretKeyVisible, 0, 0);
         }
 
         private void btnViewPassPhrase_Click(object sender, EventArgs e)
@@ -444,7 +444,7 @@ namespace ZalsaDex
             tradingViewGridView.Rows.Clear();
 
             requestAccount();
-            requestAccount2();
+            requestPositions();
 
             CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
             CommonFunction.WriteMessage(messagTextBox, "자동매수/매도 한 종목이 리셋 되었습니다.");

@@ -58,7 +58,7 @@ namespace ZalsaDex
                 sep3Panel = Sep(),
                 allSellNumericUpDown = N(1, 100, 100, 0, "전체종목매도 때 보유수량의 몇 %를 팔지 정합니다."),
                 allSellStockButton = B("% 전체종목매도", "매도제외가 아닌 보유종목을 왼쪽 비율만큼 매도합니다."),
-                toolTipShowCheckBox = B("도움말 ON", "도움말 풍선을 켜고 끕니다."),
+                toolTipShowButton = B("도움말 ON", "도움말 풍선을 켜고 끕니다."),
                 updateButton = B("업데이트", "버전 정보를 봅니다."),
                 exitButton = B("종료", "프로그램을 종료합니다."),
                 timerLabel = B("", "현재 시각"));
@@ -67,9 +67,9 @@ namespace ZalsaDex
             {
                 if (!(c is NumericUpDown)) c.Dock = DockStyle.Fill;
             }
-            toolTipShowCheckBox.FlatStyle = FlatStyle.Flat;
-            toolTipShowCheckBox.FlatAppearance.BorderColor = Color.FromArgb(80, 130, 190);
-            toolTipShowCheckBox.FlatAppearance.BorderSize = 2;
+            toolTipShowButton.FlatStyle = FlatStyle.Flat;
+            toolTipShowButton.FlatAppearance.BorderColor = Color.FromArgb(80, 130, 190);
+            toolTipShowButton.FlatAppearance.BorderSize = 2;
             timerLabel.FlatStyle = FlatStyle.Flat;
             timerLabel.BackColor = Color.Black;
             timerLabel.ForeColor = Color.White;
@@ -101,9 +101,9 @@ namespace ZalsaDex
 
             // 일반설정: API 키·텔레그램
             Tbl(tableLayoutPanel4 = new TableLayoutPanel(), 24, 60, 16);
-            Row(tableLayoutPanel4, label2 = L("API Key"), upbitAccessKeyTextBox = TB("OKX API Key (Access Key)"),
+            Row(tableLayoutPanel4, label2 = L("API Key"), accessKeyTextBox = TB("OKX API Key (Access Key)"),
                 btnViewAccessKey = B("보기", "키를 보이거나 가립니다."));
-            Row(tableLayoutPanel4, label38 = L("Secret Key"), upbitSecretKeyTextBox = TB("OKX Secret Key"),
+            Row(tableLayoutPanel4, label38 = L("Secret Key"), secretKeyTextBox = TB("OKX Secret Key"),
                 btnViewSecretKey = B("보기", "키를 보이거나 가립니다."));
             Row(tableLayoutPanel4, label7 = L("Passphrase"), passPhraseTextBox = TB("API 키를 만들 때 정한 Passphrase"),
                 btnViewPassPhrase = B("보기", "Passphrase를 보이거나 가립니다."));
@@ -252,7 +252,7 @@ namespace ZalsaDex
             // 매수대상설정: 사용 여부, 종목 등록, 목록
             Tbl(tableLayoutPanel14 = new TableLayoutPanel(), 27, 27, 27, 19);
             Row(tableLayoutPanel14, buyItemUseCheckBox = C("매수대상종목만 매수", "아래 매수대상 목록의 종목만 매수합니다."),
-                buyItemLevergeUseCheckBox = C("종목별 레버리지 사용", "매수대상 목록에 적은 레버리지로 매수합니다."),
+                buyItemLeverageUseCheckBox = C("종목별 레버리지 사용", "매수대상 목록에 적은 레버리지로 매수합니다."),
                 exceptItemUseCheckBox = C("매수제외종목 사용", "매수제외 목록의 종목은 매수하지 않습니다."),
                 highSearchButton = B("종목조회", "전체 종목 시세와 매수대상을 조회합니다."));
             y = Grp(groupBox16 = new GroupBox(), "매수대상 설정", 매수대상설정, 4, 4, 930, tableLayoutPanel14);
@@ -288,7 +288,7 @@ namespace ZalsaDex
             Grp(groupBox1 = new GroupBox(), "인증키 · 이용기간", 인증키등록, 4, 4, 930, tableLayoutPanel1);
 
             // ── 보유자산 탭 ──
-            postionListDataGridView = Tabs(보유자산 = new TabPage(), 미체결 = new TabPage(), 전체자산 = new TabPage(),
+            positionTabControl = Tabs(보유자산 = new TabPage(), 미체결 = new TabPage(), 전체자산 = new TabPage(),
                 마감내역 = new TabPage(), 마감통계 = new TabPage());
             // 6번째 열부터 숫자 정렬 (stockDataGridView_SortCompare)
             Grid(stockDataGridView = new DataGridView(), 보유자산,
@@ -356,7 +356,7 @@ namespace ZalsaDex
             body.RowStyles.Add(new RowStyle(SizeType.Percent, 43));
             body.Controls.Add(tabControl3, 0, 0);
             body.SetRowSpan(tabControl3, 2);
-            body.Controls.Add(postionListDataGridView, 0, 2);
+            body.Controls.Add(positionTabControl, 0, 2);
             body.Controls.Add(groupBox4, 1, 0);
             body.Controls.Add(tabControl2, 1, 1);
             body.Controls.Add(groupBox6, 1, 2);
@@ -401,7 +401,7 @@ namespace ZalsaDex
             updateButton.Click += updateButton_Click;
             allSellStockButton.Click += allSellStockButton_Click;
             addBuyButton.Click += addBuyButton_Click;
-            highSearchButton.Click += highSearchButton_Click_1;
+            highSearchButton.Click += highSearchButton_Click;
             exceptButton.Click += exceptButton_Click;
             approveButton.Click += approveButton_Click;
             approveCheckButton.Click += approveCheckButton_Click;
@@ -411,7 +411,7 @@ namespace ZalsaDex
             btnViewToken.Click += btnViewToken_Click;
             btnViewChatId.Click += btnViewChatId_Click;
             btnViewApproveKey.Click += btnViewApproveKey_Click;
-            toolTipShowCheckBox.Click += toolTipShowCheckBox_CheckedChanged;
+            toolTipShowButton.Click += toolTipShowButton_Click;
             autoStartCheckBox.CheckedChanged += autoStartCheckBox_CheckedChanged;
             divideCheckBox.CheckedChanged += divideCheckBox_CheckedChanged;
             waterCheckBox.CheckedChanged += waterCheckBox_CheckedChanged;
@@ -431,7 +431,7 @@ namespace ZalsaDex
             stockDataGridView.SortCompare += stockDataGridView_SortCompare;
             highMarketDataGridView.SortCompare += highMarketDataGridView_SortCompare;
             autoDataGridView.SortCompare += autoDataGridView_SortCompare;
-            clockTimer.Tick += timer1_Tick;
+            clockTimer.Tick += clockTimer_Tick;
             accountTimer.Tick += accountTimer_Tick;
             authTimer.Tick += authTimer_Tick;
             socketTimer.Tick += socketTimer_Tick;

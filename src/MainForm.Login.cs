@@ -49,7 +49,7 @@ namespace ZalsaDex
                 string now_time = DateTime.Now.ToString("HHmm");
 
                 //매수종목 레버리지 설정한경우 적용
-                if (buyItemLevergeUseCheckBox.Checked)
+                if (buyItemLeverageUseCheckBox.Checked)
                 {
                     for (int rowindex = 0; rowindex < buyMarketDataGridView.RowCount; rowindex++)
                     {
@@ -323,7 +323,7 @@ namespace ZalsaDex
             // Waits 3 seconds before subscribing to private order updates, after the private
             // websocket login has been started in loginExchange.
             await Task.Delay(3000);
-            bitget.getPrivateWebSocketOrder();
+            okxApi.getPrivateWebSocketOrder();
             Console.WriteLine("[getWebSocketMy]");
         }
 
@@ -492,12 +492,12 @@ namespace ZalsaDex
                 //api연결
                 if (!string.IsNullOrEmpty(_secretKeyValue) && !string.IsNullOrEmpty(_accessKeyValue) && !string.IsNullOrEmpty(_passPhraseValue))
                 {
-                    // The OKX client is kept in the field named bitget. All later API and
+                    // The OKX client is kept in the field okxApi. All later API and
                     // websocket calls go through it.
-                    bitget = new OkxAPI(_accessKeyValue, _secretKeyValue, _passPhraseValue);
+                    okxApi = new OkxAPI(_accessKeyValue, _secretKeyValue, _passPhraseValue);
 
                     //잔고조회
-                    OkxModel.ResOkxBalance resultBalance = bitget.getAllAccountBalance();
+                    OkxModel.ResOkxBalance resultBalance = okxApi.getAllAccountBalance();
                     // A code of "0" means success, so the balance query also serves as the
                     // credential check.
                     if (!resultBalance.code.Equals("0"))
@@ -516,7 +516,7 @@ namespace ZalsaDex
                     }
                     else
                     {
-                        bitget.getAccountInformation();
+                        okxApi.getAccountInformation();
 
                         //자산 목록 출력 (다시 로그인해도 중복되지 않도록 먼저 비움)
                         assetDataGridView.Rows.Clear();
@@ -544,7 +544,7 @@ namespace ZalsaDex
                         sendTelegramMessage("OKX에 로그인되었습니다.");
 
                         // 포지션 모드 확인 (long_short_mode = 헤지모드, 망고 필수 전제조건)
-                        OkxModel.ResOkxConfig resOkxConfig = bitget.getConfig();
+                        OkxModel.ResOkxConfig resOkxConfig = okxApi.getConfig();
                         if (!"0".Equals(resOkxConfig.code))
                         {
                             CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
@@ -579,7 +579,7 @@ namespace ZalsaDex
                                     {
                                         { "posMode", "long_short_mode" }
                                     });
-                                    OkxModel.ResOkxLeverage result2 = bitget.setPositionMode(thisParam);
+                                    OkxModel.ResOkxLeverage result2 = okxApi.setPositionMode(thisParam);
                                     if (!"0".Equals(result2.code))
                                     {
                                         CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
@@ -610,10 +610,10 @@ namespace ZalsaDex
                         //OKX는 주문 시 조회 비용 판단을 위해 잔고에 매입단가 값이 필요하므로 계좌정보 요청(미체결, 잔고, 거래설정(레버리지값))
                         requestAccount();
                         //잔고 보유 현황 조회
-                        requestAccount2();
+                        requestPositions();
                         //웹소켓 연결
-                        bitget.getPublicWebSocketMarket(this);
-                        bitget.getPrivateWebSocketLogin(this);
+                        okxApi.getPublicWebSocketMarket(this);
+                        okxApi.getPrivateWebSocketLogin(this);
                         // Fire-and-forget; it returns at once and subscribes after its own delay.
                         getWebSocketMy();
 
@@ -761,7 +761,7 @@ namespace ZalsaDex
                 }
 
                 //현재가 연결
-                bitget.sendPublicWebSocketMarket(this);
+                okxApi.sendPublicWebSocketMarket(this);
 
                 CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
                 CommonFunction.WriteMessage(messagTextBox, "매수대상종목을 조회 하었습니다.");

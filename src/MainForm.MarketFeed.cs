@@ -41,7 +41,7 @@ namespace ZalsaDex
                 Common.coinHighList = new List<string>();
 
                 // 시세정보 조회
-                OkxModel.ResOkxTicker resTicker = bitget.getTickers();
+                OkxModel.ResOkxTicker resTicker = okxApi.getTickers();
                 if (!resTicker.code.Equals("0"))
                 {
                     CommonFunction.WriteMessage(this.messagTextBox, $"[getTickers]ERROR" + resTicker.msg);
@@ -69,7 +69,7 @@ namespace ZalsaDex
                 }
 
                 // 상품정보조회
-                var instrumentLst = bitget.getInstrumentAll();
+                var instrumentLst = okxApi.getInstrumentAll();
                 foreach (OkxModel.OkxTicker item in Common.marketList)
                 {
 
@@ -238,7 +238,7 @@ namespace ZalsaDex
 
                 // The price stream is subscribed only after the lists are loaded, since live
                 // ticker handling reads the same market data.
-                bitget.sendPublicWebSocketMarket(this);
+                okxApi.sendPublicWebSocketMarket(this);
 
 
                 CommonFunction.WriteMessage(this.messagTextBox, $"-------------------------------------------");
@@ -296,7 +296,7 @@ namespace ZalsaDex
                 return;
             }
 
-            if (bitget == null)
+            if (okxApi == null)
             {
                 return;
             }
@@ -333,7 +333,7 @@ namespace ZalsaDex
             try
             {
 
-                var ticker = bitget.getTicker(maket);
+                var ticker = okxApi.getTicker(maket);
                 var data = ticker.data;
 
                 // Only the last element of the response is kept; with an empty response the blank
@@ -343,7 +343,7 @@ namespace ZalsaDex
                     tickerData = item;
                 }
 
-                var instrument = bitget.getInstrument(maket);
+                var instrument = okxApi.getInstrument(maket);
 
                 foreach (OkxModel.OkxInstrument item2 in instrument.data)
                 {
@@ -411,7 +411,7 @@ namespace ZalsaDex
                 {
                     if (resultMessage.IndexOf("error") == -1)
                     {
-                        bitget.getPrivateWebSocketOrder();
+                        okxApi.getPrivateWebSocketOrder();
                     }
                     return;
                 }
@@ -473,21 +473,21 @@ namespace ZalsaDex
                         // The account is refreshed on every fill, new order and cancel so balances
                         // and positions follow each order event.
                         requestAccount();
-                        requestAccount2();
+                        requestPositions();
                     }
 
                     // 거래 중
                     else if ("live".Equals(status))
                     {
                         requestAccount();
-                        requestAccount2();
+                        requestPositions();
                     }
 
                     // 거래가 취소됨
                     else if ("canceled".Equals(status))
                     {
                         requestAccount();
-                        requestAccount2();
+                        requestPositions();
                     }
                 }
             }

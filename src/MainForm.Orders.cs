@@ -35,7 +35,7 @@ namespace ZalsaDex
             };
 
             var jsonBody = JsonConvert.SerializeObject(requestBodyMap);
-            ResOkxLeverage res = bitget.setLeverage(jsonBody);
+            ResOkxLeverage res = okxApi.setLeverage(jsonBody);
 
             // The exchange reports success with code "0"; every other code, including a missing
             // one, is treated as failure.
@@ -104,7 +104,7 @@ namespace ZalsaDex
             //매매확인
             if (isManual)
             {
-                if (bitget == null)
+                if (okxApi == null)
                 {
                     CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
                     CommonFunction.WriteMessage(messagTextBox, "[수동매도 실패] 거래소에 로그인되어 있지 않습니다.");
@@ -182,7 +182,7 @@ namespace ZalsaDex
                     { "clOrdId", Guid.NewGuid().ToString("N").Substring(0, 32) }
                 };
                 var jsonBody = JsonConvert.SerializeObject(requestBodyMap);
-                OkxModel.ResOkxPlaceOrder res = JsonConvert.DeserializeObject<OkxModel.ResOkxPlaceOrder>(bitget.setPlaceOrder(jsonBody));
+                OkxModel.ResOkxPlaceOrder res = JsonConvert.DeserializeObject<OkxModel.ResOkxPlaceOrder>(okxApi.setPlaceOrder(jsonBody));
 
                 decimal ctVal = okxTicker.ctVal;
                 decimal coinAmount = CalcCoinAmount(volume, price, ctVal, lotSz);    //계산된 코인 수량
@@ -201,7 +201,7 @@ namespace ZalsaDex
                     RESULT_CODE = 0;
 
                     //보유종목업데이트
-                    requestAccount2();
+                    requestPositions();
                 }
             }
             catch (Exception e)
@@ -233,7 +233,7 @@ namespace ZalsaDex
                 };
 
                 var jsonBody = JsonConvert.SerializeObject(requestBodyMap);
-                var result = bitget.setCancelOrder(jsonBody);
+                var result = okxApi.setCancelOrder(jsonBody);
                 OkxModel.ResOkxPlaceOrder res = JsonConvert.DeserializeObject<OkxModel.ResOkxPlaceOrder>(result);
 
                 if (!"0".Equals(res.code))
@@ -447,13 +447,13 @@ namespace ZalsaDex
             }
         }
 
-        private void requestAccount_Click(object sender, EventArgs e)
+        private void requestButton_Click(object sender, EventArgs e)
         {
             requestAccount();
-            requestAccount2();
+            requestPositions();
         }
 
-        private void highSearchButton_Click_1(object sender, EventArgs e)
+        private void highSearchButton_Click(object sender, EventArgs e)
         {
             getCodeListByMarket();
         }
@@ -837,8 +837,8 @@ namespace ZalsaDex
         {
             if (Common.isLogin)
             {
-                bitget.getPublicWebSocketPing(this);
-                bitget.getPrivateWebSocketPing(this);
+                okxApi.getPublicWebSocketPing(this);
+                okxApi.getPrivateWebSocketPing(this);
             }
         }
 

@@ -112,7 +112,7 @@ namespace ZalsaDex
             int tabHeaderH = TextRenderer.MeasureText("A", tabControl3.Font).Height + 8;
             tabControl2.ItemSize = new Size(tabControl2.ItemSize.Width, tabHeaderH);
             tabControl3.ItemSize = new Size(tabControl3.ItemSize.Width, tabHeaderH);
-            postionListDataGridView.ItemSize = new Size(postionListDataGridView.ItemSize.Width, tabHeaderH);
+            positionTabControl.ItemSize = new Size(positionTabControl.ItemSize.Width, tabHeaderH);
 
             ApplyGridStyles();
 
@@ -131,7 +131,7 @@ namespace ZalsaDex
 
             //Button
             loginButton.Click += loginButton_Click;         //OKX 로그인
-            requestButton.Click += requestAccount_Click;    //잔고조회
+            requestButton.Click += requestButton_Click;    //잔고조회
 
             startButton.Click += startButton_Click;         //자동매매 시작
             stopButton.Click += stopButton_Click;           //자동매매 중지

@@ -51,7 +51,7 @@ namespace ZalsaDex
         private int DAY_BUY_COUNT = 0;
 
 
-        OkxAPI bitget;
+        OkxAPI okxApi;
 
         /// <summary>
         /// A Mutex is owned by the thread that acquired it. ReleaseMutex from any other thread
@@ -123,10 +123,9 @@ namespace ZalsaDex
         private CheckBox stopLossCheckBox;
         private NumericUpDown takeProfitNumericUpDown;
         /// <summary>
-        /// Despite its name this field is the TabControl holding the holdings and open-order pages,
-        /// not a grid.
+        /// The TabControl holding the holdings and open-order pages.
         /// </summary>
-        private TabControl postionListDataGridView;
+        private TabControl positionTabControl;
         /// <summary>
         /// Korean identifiers are used as field names for tab pages and grid columns. Code that
         /// looks up cells by column name depends on these exact names.
@@ -204,7 +203,7 @@ namespace ZalsaDex
         /// freezes the form, but it also never runs twice at once.
         /// </summary>
         private System.Windows.Forms.Timer clockTimer;
-        private Button toolTipShowCheckBox;
+        private Button toolTipShowButton;
         private Button allSellStockButton;
         private CheckBox sellCancelCheckBox;
         private NumericUpDown buyWaitSecondNumericUpDown;
@@ -220,9 +219,9 @@ namespace ZalsaDex
         private TextBox stockCodeTextBox;
         private GroupBox groupBox2;
         private TableLayoutPanel tableLayoutPanel4;
-        private TextBox upbitAccessKeyTextBox;
+        private TextBox accessKeyTextBox;
         private Label label2;
-        private TextBox upbitSecretKeyTextBox;
+        private TextBox secretKeyTextBox;
         private Label label38;
         private Label label13;
         private TextBox telegramChatIdTextBox;
@@ -455,7 +454,7 @@ namespace ZalsaDex
         private DataGridViewTextBoxColumn 거래대금_시간;
         private DataGridViewTextBoxColumn 거래대금_거래대금;
         private CheckBox buyItemUseCheckBox;
-        private CheckBox buyItemLevergeUseCheckBox;
+        private CheckBox buyItemLeverageUseCheckBox;
         private CheckBox sellTypeCheckBox2;
         private TabPage 인증키등록;
         private TextBox approveKeyTextBox;

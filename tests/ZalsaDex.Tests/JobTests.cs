@@ -70,7 +70,7 @@ namespace ZalsaDex.Tests
             TestHost.Set(f, "_passPhraseValue", TestHost.Pass);
             Handler(f, "loginButton_Click");
             Assert.True(Common.isLogin, Log(f));
-            var api = C<OkxAPI>(f, "bitget");
+            var api = C<OkxAPI>(f, "okxApi");
             Assert.True(Wait(() => Socket(api, "publicWebSocket")?.State == WebSocketState.Open
                 && Socket(api, "privateWebSocket")?.State == WebSocketState.Open), "websockets");
         }
@@ -81,7 +81,7 @@ namespace ZalsaDex.Tests
             if (!f.IsDisposed) TestHost.Pump(() => false, 100);
             TestHost.Set(f, "isTrading", false);
             if (!f.IsDisposed) C<CheckBox>(f, "telegramCheckBox").Checked = false;
-            var api = C<OkxAPI>(f, "bitget");
+            var api = C<OkxAPI>(f, "okxApi");
             foreach (string name in new[] { "publicWebSocket", "privateWebSocket" })
             {
                 var socket = api == null ? null : Socket(api, name);
@@ -326,7 +326,7 @@ namespace ZalsaDex.Tests
             Dictionary<string, string> saved = null;
             Run(f =>
             {
-                var keys = new[] { "upbitAccessKeyTextBox:_accessKeyValue", "upbitSecretKeyTextBox:_secretKeyValue", "passPhraseTextBox:_passPhraseValue",
+                var keys = new[] { "accessKeyTextBox:_accessKeyValue", "secretKeyTextBox:_secretKeyValue", "passPhraseTextBox:_passPhraseValue",
                     "telegramTokenTextBox:_tokenValue", "telegramChatIdTextBox:_chatIdValue", "approveKeyTextBox:_approveKeyValue" };
                 foreach (string key in keys)
                 {
@@ -343,7 +343,7 @@ namespace ZalsaDex.Tests
                     else if (c is ComboBox co) co.SelectedIndex = co.Items.Count - 1;
                     else if (c is DateTimePicker d) d.Value = new DateTime(2010, 1, 1, 7, minute += 7, 0);
                 }
-                Press(f, "toolTipShowCheckBox");
+                Press(f, "toolTipShowButton");
                 Asked("적용을 원하시면 '설정저장' 버튼을 반드시 클릭하셔야 합니다.");
                 saved = Settings(f);
                 Press(f, "saveButton");
@@ -386,7 +386,7 @@ namespace ZalsaDex.Tests
         {
             Run(f =>
             {
-                foreach (string key in new[] { "AccessKey:upbitAccessKeyTextBox:accessKey", "SecretKey:upbitSecretKeyTextBox:secretKey", "PassPhrase:passPhraseTextBox:passPhrase",
+                foreach (string key in new[] { "AccessKey:accessKeyTextBox:accessKey", "SecretKey:secretKeyTextBox:secretKey", "PassPhrase:passPhraseTextBox:passPhrase",
                     "Token:telegramTokenTextBox:token", "ChatId:telegramChatIdTextBox:chatId", "ApproveKey:approveKeyTextBox:approveKey" })
                 {
                     string[] k = key.Split(':');
@@ -414,7 +414,7 @@ namespace ZalsaDex.Tests
         {
             Run(f =>
             {
-                var button = C<Button>(f, "toolTipShowCheckBox");
+                var button = C<Button>(f, "toolTipShowButton");
                 button.PerformClick();
                 Assert.Equal("False 도움말 OFF 1", C<ToolTip>(f, "toolTip1").Active + " " + button.Text + " " + button.FlatAppearance.BorderSize);
                 button.PerformClick();
@@ -561,7 +561,7 @@ namespace ZalsaDex.Tests
                 string rest = Order(Sol, "buy", "long", "1", "limit", "100");
                 Hold(Xrp, "short", "2", "0.6");
                 Order(Xrp, "buy", "short", "2");
-                Handler(f, "requestAccount_Click");
+                Handler(f, "requestButton_Click");
 
                 var stock = Grid(f, "stockDataGridView");
                 int eth = Row(stock, "잔고_종목코드", Eth);
@@ -586,7 +586,7 @@ namespace ZalsaDex.Tests
                 With(f, "buyItemUseCheckBox", true);
                 Common.autoConfigList.Add(new AutoConfigModel("매수종목", true, Xrp, Xrp, "3", "-"));
                 TestHost.Call(f, "setupDataList");
-                Handler(f, "highSearchButton_Click_1");
+                Handler(f, "highSearchButton_Click");
 
                 var tickers = TestHost.State()["tickers"].Where(t => ((string)t["instId"]).EndsWith("-USDT-SWAP"))
                     .OrderByDescending(t => (decimal)t["volCcy24h"] * (decimal)t["last"]).ToList();
@@ -721,7 +721,7 @@ namespace ZalsaDex.Tests
 
                 // 숏을 청산해도 같은 종목 롱의 주문기록은 그대로
                 Hold(Eth, "short", "1", "3500");
-                TestHost.Call(f, "requestAccount2");
+                TestHost.Call(f, "requestPositions");
                 ClickCell(stock, "잔고_매도", Row(stock, "잔고_포지션", "short"));
                 Assert.Null(Position(Eth, "short"));
                 Assert.Equal("1.28", Common.orderList.Single(o => o.종목코드 == Eth && o.포지션 == "long").매매가능수량);
@@ -790,7 +790,7 @@ namespace ZalsaDex.Tests
                 int orders = TestHost.State()["orders"].Count();
 
                 With(f, "timeSellCheckBox", true, "timeSellNumericUpDown", 0, "buyCancelCheckBox", true, "buyWaitSecondNumericUpDown", 0, "buyCancelDirectCheckBox", true);
-                Handler(f, "requestAccount_Click");
+                Handler(f, "requestButton_Click");
                 Assert.True(Wait(() => Position(Sol, "long") == null, 7000), "time close " + Log(f));
                 Assert.True(Wait(() => TestHost.State()["orders"].Skip(orders).Any(o => (string)o["instId"] == Eth && (string)o["ordType"] == "market"), 7000), "stale buy " + Log(f));
                 With(f, "timeSellCheckBox", false, "buyCancelCheckBox", false);
@@ -800,7 +800,7 @@ namespace ZalsaDex.Tests
 
                 string rest = Order(Xrp, "buy", "long", "1", "limit", "0.3");
                 Hold(Sol, "long", "1", "150");
-                Handler(f, "requestAccount_Click");
+                Handler(f, "requestButton_Click");
                 if (DateTime.Now.Second >= 50) Wait(() => DateTime.Now.Second < 10, 11000);
                 C<DateTimePicker>(f, "allSellDateTimePicker").Value = DateTime.Now;
                 With(f, "allSellCheckBox", true);
@@ -947,7 +947,7 @@ namespace ZalsaDex.Tests
         {
             Run(f =>
             {
-                var api = C<OkxAPI>(f, "bitget");
+                var api = C<OkxAPI>(f, "okxApi");
                 var pub = Socket(api, "publicWebSocket");
                 TestHost.Pump(() => false, 3500);
                 var dropped = Socket(api, "privateWebSocket");
@@ -981,7 +981,7 @@ namespace ZalsaDex.Tests
             Run(f =>
             {
                 With(f, "buyItemUseCheckBox", true, "onceAmountNumericUpDown", 100, "stockLeverageNumericUpDown", 4);
-                Handler(f, "highSearchButton_Click_1");
+                Handler(f, "highSearchButton_Click");
                 var market = Grid(f, "tickerDataGridView");
                 ClickCell(market, "종목_종목추가", Row(market, "종목_종목코드", Xrp));
                 Assert.Equal(Xrp, Grid(f, "buyMarketDataGridView")["매수_종목코드", 0].Value);

@@ -13,7 +13,7 @@ namespace ZalsaDex.Tests
 {
     /// <summary>
     /// A main window logged in to the stand-in the way loginExchange leaves it (client, isLogin,
-    /// grid from requestAccount2), without its websockets, so ticks reach setRealTicker only from
+    /// grid from requestPositions), without its websockets, so ticks reach setRealTicker only from
     /// the test. The stand-in is put in hedge mode and flattened first.
     /// </summary>
     internal sealed class Rig : IDisposable
@@ -40,7 +40,7 @@ namespace ZalsaDex.Tests
             seen = Orders().Count;
             if (login)
             {
-                TestHost.Set(Form, "bitget", TestHost.Api);
+                TestHost.Set(Form, "okxApi", TestHost.Api);
                 Common.isLogin = true;
                 TestHost.Set(Form, "isTrading", true);
                 Sync();
@@ -66,7 +66,7 @@ namespace ZalsaDex.Tests
             return this;
         }
 
-        public void Sync() => TestHost.Call(Form, "requestAccount2");
+        public void Sync() => TestHost.Call(Form, "requestPositions");
 
         /// <summary>Sets controls by name: check boxes and radio buttons to a bool, numeric boxes to a number, combo boxes to an item.</summary>
         public Rig With(params object[] nameValue)

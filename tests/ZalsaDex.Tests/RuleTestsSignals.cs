@@ -212,7 +212,7 @@ namespace ZalsaDex.Tests
         }
 
         private static readonly string[] Secrets = { "acc-key-1234567", "sec-key-7654321", "pass-phrase-1", "123456:bot-token", "987654321", "APPROVE-1234" };
-        private static readonly string[] Boxes = { "upbitAccessKeyTextBox", "upbitSecretKeyTextBox", "passPhraseTextBox", "telegramTokenTextBox", "telegramChatIdTextBox", "approveKeyTextBox" };
+        private static readonly string[] Boxes = { "accessKeyTextBox", "secretKeyTextBox", "passPhraseTextBox", "telegramTokenTextBox", "telegramChatIdTextBox", "approveKeyTextBox" };
         private static readonly string[] Fields = { "_accessKeyValue", "_secretKeyValue", "_passPhraseValue", "_tokenValue", "_chatIdValue", "_approveKeyValue" };
 
         private static JObject SaveSettings()
@@ -283,7 +283,7 @@ namespace ZalsaDex.Tests
             SaveSettings();
             using (var rig = new Rig(login: false, fresh: false))
             {
-                TextBox access = TestHost.Get<TextBox>(rig.Form, "upbitAccessKeyTextBox"), secret = TestHost.Get<TextBox>(rig.Form, "upbitSecretKeyTextBox");
+                TextBox access = TestHost.Get<TextBox>(rig.Form, "accessKeyTextBox"), secret = TestHost.Get<TextBox>(rig.Form, "secretKeyTextBox");
                 Button view = TestHost.Get<Button>(rig.Form, "btnViewSecretKey");
                 Assert.Equal("acc-key-" + new string('*', 7), access.Text);
                 Assert.Equal(new string('*', Secrets[1].Length), secret.Text);
