@@ -111,8 +111,8 @@ namespace ZalsaDex
             }
             catch (Exception ex)
             {
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, $"[requestAccount]오류가 발생하였습니다.\r\n[{ex.Message}]");
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, $"[requestAccount]오류가 발생하였습니다.\r\n[{ex.Message}]");
             }
             finally
             {
@@ -271,8 +271,8 @@ namespace ZalsaDex
             }
             catch (Exception ex)
             {
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, $"[requestPositions]오류가 발생하였습니다.\r\n[{ex.Message}]");
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, $"[requestPositions]오류가 발생하였습니다.\r\n[{ex.Message}]");
             }
             finally
             {
@@ -337,8 +337,8 @@ namespace ZalsaDex
             stockNamelabel.Text = stockCodeTextBox.Text;
             addBuyButton_Click(sender, e);
 
-            CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-            CommonFunction.WriteMessage(messagTextBox, "[매수종목추가]" + stockCodeTextBox.Text);
+            CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+            CommonFunction.WriteMessage(messageTextBox, "[매수종목추가]" + stockCodeTextBox.Text);
         }
 
         private void highMarketDataGridView_CellContentClick(object sender, DataGridViewCellEventArgs e)

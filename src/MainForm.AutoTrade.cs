@@ -61,14 +61,14 @@ namespace ZalsaDex
                                 // string "True".
                                 if (!"True".Equals(systemInfo.ok))
                                 {
-                                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                                    CommonFunction.WriteMessage(messagTextBox, "텔레그램 메시지 전송에 실패하였습니다.");
+                                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                                    CommonFunction.WriteMessage(messageTextBox, "텔레그램 메시지 전송에 실패하였습니다.");
                                 }
                             }
                             catch (Exception ex)
                             {
-                                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                                CommonFunction.WriteMessage(messagTextBox, string.Format("텔레그램 전송중 오류가 발생하였습니다.\r\n[{0}]", ex.Message));
+                                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                                CommonFunction.WriteMessage(messageTextBox, string.Format("텔레그램 전송중 오류가 발생하였습니다.\r\n[{0}]", ex.Message));
                             }
                         }
                     }
@@ -76,7 +76,7 @@ namespace ZalsaDex
             }
             catch (Exception ex)
             {
-                CommonFunction.WriteMessage(messagTextBox, string.Format("텔레그램 전송중 오류가 발생하였습니다.\r\n[{0}]", ex.Message));
+                CommonFunction.WriteMessage(messageTextBox, string.Format("텔레그램 전송중 오류가 발생하였습니다.\r\n[{0}]", ex.Message));
             }
         }
 
@@ -179,15 +179,15 @@ namespace ZalsaDex
                         int result = cancelOrder(주문번호, "매수취소", 종목코드, decimal.Parse(미체결수량), decimal.Parse(주문가격));
                         if (result == 0)
                         {
-                            CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                            CommonFunction.WriteMessage(messagTextBox, "매수주문 취소가 성공하였습니다...");
-                            CommonFunction.WriteMessage(messagTextBox, "[매수취소요청][" + 종목코드 + "][" + 종목명 + "]");
+                            CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                            CommonFunction.WriteMessage(messageTextBox, "매수주문 취소가 성공하였습니다...");
+                            CommonFunction.WriteMessage(messageTextBox, "[매수취소요청][" + 종목코드 + "][" + 종목명 + "]");
                         }
                         else
                         {
-                            CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                            CommonFunction.WriteMessage(messagTextBox, "매수주문 취소가 실패하였습니다...");
-                            CommonFunction.WriteMessage(messagTextBox, "[매수취소요청][" + 종목코드 + "][" + 종목명 + "]");
+                            CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                            CommonFunction.WriteMessage(messageTextBox, "매수주문 취소가 실패하였습니다...");
+                            CommonFunction.WriteMessage(messageTextBox, "[매수취소요청][" + 종목코드 + "][" + 종목명 + "]");
 
                         }
                     }
@@ -274,8 +274,8 @@ namespace ZalsaDex
 
         private void allSellStockBit(string 전체포지션)
         {
-            CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-            CommonFunction.WriteMessage(messagTextBox, "비트코인 전체매도 를 실행합니다." + "[" + 전체포지션 + "]");
+            CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+            CommonFunction.WriteMessage(messageTextBox, "비트코인 전체매도 를 실행합니다." + "[" + 전체포지션 + "]");
 
             int cnt = 0;
             for (int i = 0; i < stockDataGridView.RowCount; i++)
@@ -331,15 +331,15 @@ namespace ZalsaDex
                         int result = cancelOrder(주문번호, "매수취소", 종목코드, decimal.Parse(미체결수량), decimal.Parse(주문가격));
                         if (result == 0)
                         {
-                            CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                            CommonFunction.WriteMessage(messagTextBox, "매수주문 취소가 성공하였습니다...");
-                            CommonFunction.WriteMessage(messagTextBox, "[매수취소요청][" + 종목코드 + "][" + 종목명 + "]");
+                            CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                            CommonFunction.WriteMessage(messageTextBox, "매수주문 취소가 성공하였습니다...");
+                            CommonFunction.WriteMessage(messageTextBox, "[매수취소요청][" + 종목코드 + "][" + 종목명 + "]");
                         }
                         else
                         {
-                            CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                            CommonFunction.WriteMessage(messagTextBox, "매수주문 취소가 실패하였습니다...");
-                            CommonFunction.WriteMessage(messagTextBox, "[매수취소요청][" + 종목코드 + "][" + 종목명 + "]");
+                            CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                            CommonFunction.WriteMessage(messageTextBox, "매수주문 취소가 실패하였습니다...");
+                            CommonFunction.WriteMessage(messageTextBox, "[매수취소요청][" + 종목코드 + "][" + 종목명 + "]");
 
                         }
                     }
@@ -398,13 +398,13 @@ namespace ZalsaDex
                 autoDataGridView["자동_단가", 0].Value = 단가;
                 autoDataGridView["자동_금액", 0].Value = 금액;
 
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, "[구분]" + 구분);
-                CommonFunction.WriteMessage(messagTextBox, "[종목명]" + 종목명);
-                CommonFunction.WriteMessage(messagTextBox, "[포지션]" + 포지션);
-                CommonFunction.WriteMessage(messagTextBox, "[주문수량]" + 수량);
-                CommonFunction.WriteMessage(messagTextBox, "[주문단가]" + 단가);
-                CommonFunction.WriteMessage(messagTextBox, "[주문금액]" + 금액);
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, "[구분]" + 구분);
+                CommonFunction.WriteMessage(messageTextBox, "[종목명]" + 종목명);
+                CommonFunction.WriteMessage(messageTextBox, "[포지션]" + 포지션);
+                CommonFunction.WriteMessage(messageTextBox, "[주문수량]" + 수량);
+                CommonFunction.WriteMessage(messageTextBox, "[주문단가]" + 단가);
+                CommonFunction.WriteMessage(messageTextBox, "[주문금액]" + 금액);
 
                 string sendTixt = "";
                 sendTixt += "[구분]" + 구분 + "" + "\n";
@@ -442,13 +442,13 @@ namespace ZalsaDex
                     earnRate = "0";
                 }
                 autoDataGridView["자동_수익률", 0].Value = earnRate;
-                CommonFunction.WriteMessage(messagTextBox, "[수익률]" + earnRate);
+                CommonFunction.WriteMessage(messageTextBox, "[수익률]" + earnRate);
                 sendTixt += "[수익률]" + earnRate + "" + "\n";
 
                 // fee is already a string here, so {0:G8} does not reformat it.
                 fee = string.Format("{0:G8}", fee);
                 autoDataGridView["자동_손익금", 0].Value = fee;
-                CommonFunction.WriteMessage(messagTextBox, "[손익금]" + fee);
+                CommonFunction.WriteMessage(messageTextBox, "[손익금]" + fee);
                 sendTixt += "[손익금]" + fee + "" + "\n";
 
                 autoDataGridView.ClearSelection();
@@ -456,8 +456,8 @@ namespace ZalsaDex
             }
             catch (Exception ex)
             {
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, string.Format("[insertAutoDataGridView]오류가 발생하였습니다.\r\n[{0}]", ex.Message));
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, string.Format("[insertAutoDataGridView]오류가 발생하였습니다.\r\n[{0}]", ex.Message));
             }
         }
 
@@ -490,8 +490,8 @@ namespace ZalsaDex
                 if (MessageBox.Show("보유자산의 전체종목을 " + this.allSellNumericUpDown.Value.ToString() + "% 매도하시겠습니까?", "전체종목매도", MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
                     allSellStock("전체종목매도", true);
-                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                    CommonFunction.WriteMessage(messagTextBox, "전체종목매도가 실행되었습니다.");
+                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messageTextBox, "전체종목매도가 실행되었습니다.");
                     sendTelegramMessage("전체종목매도가 실행되었습니다. ");
                 }
             }
@@ -603,9 +603,9 @@ namespace ZalsaDex
                     {
                         isAllSell = false;
                         allSellStock("당일청산");
-                        CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                        CommonFunction.WriteMessage(messagTextBox, "당일청산(매일) 프로세스가 실행 되었습니다.");
-                        CommonFunction.WriteMessage(messagTextBox, "전체종목을 매도합니다.(매도제외 종목은 제외됩니다.)");
+                        CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                        CommonFunction.WriteMessage(messageTextBox, "당일청산(매일) 프로세스가 실행 되었습니다.");
+                        CommonFunction.WriteMessage(messageTextBox, "전체종목을 매도합니다.(매도제외 종목은 제외됩니다.)");
                         sendTelegramMessage("당일청산(매일) 프로세스가 실행 되었습니다. ");
                         sendTelegramMessage("전체종목을 매도합니다.(매도제외 종목은 제외됩니다.)");
                     }
@@ -661,9 +661,9 @@ namespace ZalsaDex
                                     }
                                     else if (result != 0)
                                     {
-                                        CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                                        CommonFunction.WriteMessage(messagTextBox, "자동주문(강제청산) 매도주문이 실패하였습니다.");
-                                        CommonFunction.WriteMessage(messagTextBox, "[자동주문 매도요청 실패][" + 종목코드 + "][" + 종목명 + "][" + result.ToString() + "]");
+                                        CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                                        CommonFunction.WriteMessage(messageTextBox, "자동주문(강제청산) 매도주문이 실패하였습니다.");
+                                        CommonFunction.WriteMessage(messageTextBox, "[자동주문 매도요청 실패][" + 종목코드 + "][" + 종목명 + "][" + result.ToString() + "]");
                                     }
                                 }
                             }
@@ -822,8 +822,8 @@ namespace ZalsaDex
             }
             if (isManual && okxApi == null)
             {
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, "[수동매수 실패] 거래소에 로그인되어 있지 않습니다.");
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, "[수동매수 실패] 거래소에 로그인되어 있지 않습니다.");
                 return 9;
             }
             int returnResult = 1;
@@ -839,8 +839,8 @@ namespace ZalsaDex
                 sb.Append(leverage.ToString());
                 if (IsDuplicateOrder(market, sb.ToString()))
                 {
-                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                    CommonFunction.WriteMessage(messagTextBox, "[중복주문] 2초 이내 동일 주문은 전송하지 않습니다. " + market);
+                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messageTextBox, "[중복주문] 2초 이내 동일 주문은 전송하지 않습니다. " + market);
                     return 9;
                 }
 
@@ -915,8 +915,8 @@ namespace ZalsaDex
             }
             catch (Exception ex)
             {
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, string.Format("[buyOrder]오류가 발생하였습니다.\r\n[{0}]", ex.Message));
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, string.Format("[buyOrder]오류가 발생하였습니다.\r\n[{0}]", ex.Message));
                 returnResult = 1;
             }
             return returnResult;

@@ -253,8 +253,8 @@ namespace ZalsaDex
 
             // The completion messages are written only after both the write and the reload have
             // returned.
-            CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-            CommonFunction.WriteMessage(messagTextBox, "설정정보가 시스템에 저장완료 되었습니다.");
+            CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+            CommonFunction.WriteMessage(messageTextBox, "설정정보가 시스템에 저장완료 되었습니다.");
         }
 
         /// <summary>

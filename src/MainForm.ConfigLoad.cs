@@ -440,17 +440,17 @@ namespace ZalsaDex
         private void buyResetItem()
         {
             autoDataGridView.Rows.Clear();
-            messagTextBox.Clear();
+            messageTextBox.Clear();
             tradingViewGridView.Rows.Clear();
 
             requestAccount();
             requestPositions();
 
-            CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-            CommonFunction.WriteMessage(messagTextBox, "자동매수/매도 한 종목이 리셋 되었습니다.");
-            CommonFunction.WriteMessage(messagTextBox, "자동매매 내역이 리셋 되었습니다.");
-            CommonFunction.WriteMessage(messagTextBox, "메시지로그가 리셋 되었습니다.");
-            CommonFunction.WriteMessage(messagTextBox, "트레이딩뷰 내역이 리셋 되었습니다.");
+            CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+            CommonFunction.WriteMessage(messageTextBox, "자동매수/매도 한 종목이 리셋 되었습니다.");
+            CommonFunction.WriteMessage(messageTextBox, "자동매매 내역이 리셋 되었습니다.");
+            CommonFunction.WriteMessage(messageTextBox, "메시지로그가 리셋 되었습니다.");
+            CommonFunction.WriteMessage(messageTextBox, "트레이딩뷰 내역이 리셋 되었습니다.");
         }
 
 
@@ -497,9 +497,9 @@ namespace ZalsaDex
                     return;
                 }
                 
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, "자동시작 설정이 완료 되었습니다.");
-                CommonFunction.WriteMessage(messagTextBox, "시스템 시작시 자동으로 매매를 시작합니다.");
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, "자동시작 설정이 완료 되었습니다.");
+                CommonFunction.WriteMessage(messageTextBox, "시스템 시작시 자동으로 매매를 시작합니다.");
                 // The checkbox alone does not persist the setting. The user is told to save it
                 // explicitly.
                 this.BeginInvoke(new Action(() =>

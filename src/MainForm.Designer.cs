@@ -91,9 +91,9 @@ namespace ZalsaDex
             groupBox4.Controls.Add(tableLayoutPanel3);
 
             // ── 로그 ──
-            messagTextBox = new RichTextBox { Dock = DockStyle.Fill, ReadOnly = true, BackColor = SystemColors.Window };
+            messageTextBox = new RichTextBox { Dock = DockStyle.Fill, ReadOnly = true, BackColor = SystemColors.Window };
             groupBox6 = new GroupBox { Text = "메시지 로그", Dock = DockStyle.Fill };
-            groupBox6.Controls.Add(messagTextBox);
+            groupBox6.Controls.Add(messageTextBox);
 
             // ── 설정 탭 ──
             tabControl3 = Tabs(일반설정 = new TabPage(), 매수매도조건설정 = new TabPage(), 분할매수분할매도설정 = new TabPage(),

@@ -145,9 +145,9 @@ namespace ZalsaDex
                                     // further split buy for this coin and side is refused.
                                     if (tradingviewMaxCheckBox.Checked && purchasePriceBefore > tradingviewMaxUsdtBefore)
                                     {
-                                        CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                                        CommonFunction.WriteMessage(messagTextBox, "[트레이딩뷰 주문]트레이딩뷰 분할매수 최대한도를 초과 하였습니다.");
-                                        CommonFunction.WriteMessage(messagTextBox, "[종목명]" + wsData.ticker);
+                                        CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                                        CommonFunction.WriteMessage(messageTextBox, "[트레이딩뷰 주문]트레이딩뷰 분할매수 최대한도를 초과 하였습니다.");
+                                        CommonFunction.WriteMessage(messageTextBox, "[종목명]" + wsData.ticker);
                                         state = false;
                                         tradingViewFind = false;
                                         break;
@@ -155,9 +155,9 @@ namespace ZalsaDex
                                     //트레이딩뷰 매수설정 초과 시도횟수 체크
                                     if (tradingviewMaxCountCheckBox.Checked && tradingViewBuyCount >= tradingviewMaxCount)
                                     {
-                                        CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                                        CommonFunction.WriteMessage(messagTextBox, "[트레이딩뷰 주문]트레이딩뷰 분할매수 최대횟수를 초과 하였습니다.");
-                                        CommonFunction.WriteMessage(messagTextBox, "[종목명]" + wsData.ticker);
+                                        CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                                        CommonFunction.WriteMessage(messageTextBox, "[트레이딩뷰 주문]트레이딩뷰 분할매수 최대횟수를 초과 하였습니다.");
+                                        CommonFunction.WriteMessage(messageTextBox, "[종목명]" + wsData.ticker);
                                         state = false;
                                         tradingViewFind = false;
                                         break;
@@ -308,11 +308,11 @@ namespace ZalsaDex
             }
             catch (Exception ex)
             {
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, $"[트레이딩뷰 매수주문]오류가 발생하였습니다.");
-                CommonFunction.WriteMessage(messagTextBox, $"[예외타입] {ex.GetType().FullName}");
-                CommonFunction.WriteMessage(messagTextBox, $"[메시지] {ex.Message}");
-                CommonFunction.WriteMessage(messagTextBox, $"[발생위치] {ex.StackTrace}");
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, $"[트레이딩뷰 매수주문]오류가 발생하였습니다.");
+                CommonFunction.WriteMessage(messageTextBox, $"[예외타입] {ex.GetType().FullName}");
+                CommonFunction.WriteMessage(messageTextBox, $"[메시지] {ex.Message}");
+                CommonFunction.WriteMessage(messageTextBox, $"[발생위치] {ex.StackTrace}");
                 return 1;
             }
 
@@ -502,9 +502,9 @@ namespace ZalsaDex
                     // credential check.
                     if (!resultBalance.code.Equals("0"))
                     {
-                        CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                        CommonFunction.WriteMessage(messagTextBox, "OKX 로그인에 실패하였습니다.");
-                        CommonFunction.WriteMessage(messagTextBox, resultBalance.msg);
+                        CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                        CommonFunction.WriteMessage(messageTextBox, "OKX 로그인에 실패하였습니다.");
+                        CommonFunction.WriteMessage(messageTextBox, resultBalance.msg);
 
                         Common.isLogin = false;
                         updateConnectionStatus();
@@ -537,8 +537,8 @@ namespace ZalsaDex
                         nameLabel.Text = "OKX 로그인되었습니다.";
                         updateConnectionStatus();
 
-                        CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                        CommonFunction.WriteMessage(messagTextBox, "OKX 로그인되었습니다.");
+                        CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                        CommonFunction.WriteMessage(messageTextBox, "OKX 로그인되었습니다.");
                         
                         //텔레그램 알림
                         sendTelegramMessage("OKX에 로그인되었습니다.");
@@ -547,9 +547,9 @@ namespace ZalsaDex
                         OkxModel.ResOkxConfig resOkxConfig = okxApi.getConfig();
                         if (!"0".Equals(resOkxConfig.code))
                         {
-                            CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                            CommonFunction.WriteMessage(messagTextBox, "포지션모드조회 조회에 실패 하였습니다.");
-                            CommonFunction.WriteMessage(messagTextBox, "잠시 후 다시 로그인 시도해 주시기 바랍니다..");
+                            CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                            CommonFunction.WriteMessage(messageTextBox, "포지션모드조회 조회에 실패 하였습니다.");
+                            CommonFunction.WriteMessage(messageTextBox, "잠시 후 다시 로그인 시도해 주시기 바랍니다..");
                             Common.isLogin = false;
                             updateConnectionStatus();
                             loginButton.Enabled = true;
@@ -582,10 +582,10 @@ namespace ZalsaDex
                                     OkxModel.ResOkxLeverage result2 = okxApi.setPositionMode(thisParam);
                                     if (!"0".Equals(result2.code))
                                     {
-                                        CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                                        CommonFunction.WriteMessage(messagTextBox, "포지션모드 변경에 실패하였습니다.");
-                                        CommonFunction.WriteMessage(messagTextBox, "포지션 모드 변경시 잔고(포지션),미체결 내역에 종목이 없어야 합니다.");
-                                        CommonFunction.WriteMessage(messagTextBox, "먼저 OKX 사이트 로그인 후 포지션을 전부 매도 후 다시시도 하여 주세요.");
+                                        CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                                        CommonFunction.WriteMessage(messageTextBox, "포지션모드 변경에 실패하였습니다.");
+                                        CommonFunction.WriteMessage(messageTextBox, "포지션 모드 변경시 잔고(포지션),미체결 내역에 종목이 없어야 합니다.");
+                                        CommonFunction.WriteMessage(messageTextBox, "먼저 OKX 사이트 로그인 후 포지션을 전부 매도 후 다시시도 하여 주세요.");
                                         Common.isLogin = false;
                                         updateConnectionStatus();
                                         loginButton.Enabled = true;
@@ -593,8 +593,8 @@ namespace ZalsaDex
                                     }
                                     else
                                     {
-                                        CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                                        CommonFunction.WriteMessage(messagTextBox, "포지션모드 변경에 성공하였습니다");
+                                        CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                                        CommonFunction.WriteMessage(messageTextBox, "포지션모드 변경에 성공하였습니다");
                                     }
                                 }
                                 else
@@ -639,8 +639,8 @@ namespace ZalsaDex
                     Common.isLogin = false;
                     updateConnectionStatus();
                     loginButton.Enabled = true;
-                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                    CommonFunction.WriteMessage(messagTextBox, "UPBIT_SECRET_KEY, UPBIT_ACCESS_KEY, BITGET_PASS_PHRASE를 입력하세요.");
+                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messageTextBox, "UPBIT_SECRET_KEY, UPBIT_ACCESS_KEY, BITGET_PASS_PHRASE를 입력하세요.");
                     this.BeginInvoke(new Action(() =>
                     {
                         MessageBox.Show(this, "UPBIT_SECRET_KEY, UPBIT_ACCESS_KEY, BITGET_PASS_PHRASE를 입력하세요.", "", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -657,8 +657,8 @@ namespace ZalsaDex
                 Common.isLogin = false;
                 updateConnectionStatus();
                 loginButton.Enabled = true;
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, "Upbit접속중 에러가 발생하였습니다." + ex.Message);
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, "Upbit접속중 에러가 발생하였습니다." + ex.Message);
             }
 
         }
@@ -763,15 +763,15 @@ namespace ZalsaDex
                 //현재가 연결
                 okxApi.sendPublicWebSocketMarket(this);
 
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, "매수대상종목을 조회 하었습니다.");
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, "매수대상종목을 조회 하었습니다.");
             }
             catch (Exception ex)
             {
                 isRequestMarket = true;
                 loadingPictureBox.Hide();
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, $"[getCodeListByMarketBuyList]오류가 발생하였습니다.\r\n[{ex.Message}]");
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, $"[getCodeListByMarketBuyList]오류가 발생하였습니다.\r\n[{ex.Message}]");
             }
             finally
             {

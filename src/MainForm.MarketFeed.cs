@@ -44,7 +44,7 @@ namespace ZalsaDex
                 OkxModel.ResOkxTicker resTicker = okxApi.getTickers();
                 if (!resTicker.code.Equals("0"))
                 {
-                    CommonFunction.WriteMessage(this.messagTextBox, $"[getTickers]ERROR" + resTicker.msg);
+                    CommonFunction.WriteMessage(this.messageTextBox, $"[getTickers]ERROR" + resTicker.msg);
                     return;
                 }
                 Common.marketList = resTicker.data;
@@ -241,8 +241,8 @@ namespace ZalsaDex
                 okxApi.sendPublicWebSocketMarket(this);
 
 
-                CommonFunction.WriteMessage(this.messagTextBox, $"-------------------------------------------");
-                CommonFunction.WriteMessage(this.messagTextBox, $"매수대상종목을 조회 하었습니다.");
+                CommonFunction.WriteMessage(this.messageTextBox, $"-------------------------------------------");
+                CommonFunction.WriteMessage(this.messageTextBox, $"매수대상종목을 조회 하었습니다.");
 
             }
             catch (Exception ee)
@@ -250,8 +250,8 @@ namespace ZalsaDex
                 this.isRequestMarket = true;
                 loadingPictureBox.Hide();
 
-                CommonFunction.WriteMessage(this.messagTextBox, $"-------------------------------------------");
-                CommonFunction.WriteMessage(this.messagTextBox, $"[getCodeListByMarket]오류가 발생하였습니다.\r\n[{ee.Message}]");
+                CommonFunction.WriteMessage(this.messageTextBox, $"-------------------------------------------");
+                CommonFunction.WriteMessage(this.messageTextBox, $"[getCodeListByMarket]오류가 발생하였습니다.\r\n[{ee.Message}]");
             }
             finally
             {

@@ -41,12 +41,12 @@ namespace ZalsaDex
             // one, is treated as failure.
             if (!"0".Equals(res.code))
             {
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, "[레버리지 변경실패]주문하신 레버리로 변경이 실패 하였습니다");
-                CommonFunction.WriteMessage(messagTextBox, "[종목명]" + market);
-                CommonFunction.WriteMessage(messagTextBox, "[레버리지]" + leverage);
-                CommonFunction.WriteMessage(messagTextBox, "[마진모드]" + marginMode);
-                CommonFunction.WriteMessage(messagTextBox, "[포지션]" + holdSide);
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, "[레버리지 변경실패]주문하신 레버리로 변경이 실패 하였습니다");
+                CommonFunction.WriteMessage(messageTextBox, "[종목명]" + market);
+                CommonFunction.WriteMessage(messageTextBox, "[레버리지]" + leverage);
+                CommonFunction.WriteMessage(messageTextBox, "[마진모드]" + marginMode);
+                CommonFunction.WriteMessage(messageTextBox, "[포지션]" + holdSide);
             }
         }
 
@@ -106,8 +106,8 @@ namespace ZalsaDex
             {
                 if (okxApi == null)
                 {
-                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                    CommonFunction.WriteMessage(messagTextBox, "[수동매도 실패] 거래소에 로그인되어 있지 않습니다.");
+                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messageTextBox, "[수동매도 실패] 거래소에 로그인되어 있지 않습니다.");
                     return 9;
                 }
             }
@@ -206,8 +206,8 @@ namespace ZalsaDex
             }
             catch (Exception e)
             {
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, string.Format("[sellOrder]오류가 발생하였습니다.\r\n[{0}]", e.Message));
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, string.Format("[sellOrder]오류가 발생하였습니다.\r\n[{0}]", e.Message));
 
                 RESULT_CODE = 1;
             }
@@ -238,16 +238,16 @@ namespace ZalsaDex
 
                 if (!"0".Equals(res.code))
                 {
-                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                    CommonFunction.WriteMessage(messagTextBox, "주문취소가 실패하였습니다");
-                    CommonFunction.WriteMessage(messagTextBox, result);
+                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messageTextBox, "주문취소가 실패하였습니다");
+                    CommonFunction.WriteMessage(messageTextBox, result);
                     RESULT_CODE = 1;
                 }
                 else
                 {
-                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                    CommonFunction.WriteMessage(messagTextBox, orderType + "가 성공하였습니다.");
-                    CommonFunction.WriteMessage(messagTextBox, "[" + orderType + "]" + "[" + market + "]" + "[" + beforeMarket + "]");
+                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messageTextBox, orderType + "가 성공하였습니다.");
+                    CommonFunction.WriteMessage(messageTextBox, "[" + orderType + "]" + "[" + market + "]" + "[" + beforeMarket + "]");
 
                     var holdSide = "";
 
@@ -259,8 +259,8 @@ namespace ZalsaDex
             }
             catch (Exception e)
             {
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, string.Format("[cancelOrder]오류가 발생하였습니다.\r\n[{0}]", e.Message));
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, string.Format("[cancelOrder]오류가 발생하였습니다.\r\n[{0}]", e.Message));
                 RESULT_CODE = 1;
             }
 
@@ -481,8 +481,8 @@ namespace ZalsaDex
             var strApproveKey = _approveKeyValue;
             if (string.IsNullOrWhiteSpace(strApproveKey))
             {
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, "먼저 인증키 등록을 하시기 바랍니다.");
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, "먼저 인증키 등록을 하시기 바랍니다.");
                 tabControl3.SelectedTab= 인증키등록;
                 return;
             }
@@ -537,11 +537,11 @@ namespace ZalsaDex
 
                                 stopCondition();
 
-                                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                                CommonFunction.WriteMessage(messagTextBox, "인증키가 만료되었거나 유효하지 않습니다.");
-                                CommonFunction.WriteMessage(messagTextBox, "정상적인 자동매매가 이루어지지 않습니다.");
-                                CommonFunction.WriteMessage(messagTextBox, "즉시 망고트레이딩 자동매매를 종료 하시기 바랍니다.");
-                                CommonFunction.WriteMessage(messagTextBox, "계속 사용을 원하시면 인증키를 새로 등록하시거나 서비스 연장신청 하시기 바랍니다.");
+                                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                                CommonFunction.WriteMessage(messageTextBox, "인증키가 만료되었거나 유효하지 않습니다.");
+                                CommonFunction.WriteMessage(messageTextBox, "정상적인 자동매매가 이루어지지 않습니다.");
+                                CommonFunction.WriteMessage(messageTextBox, "즉시 망고트레이딩 자동매매를 종료 하시기 바랍니다.");
+                                CommonFunction.WriteMessage(messageTextBox, "계속 사용을 원하시면 인증키를 새로 등록하시거나 서비스 연장신청 하시기 바랍니다.");
 
                                 // 텔레그렘으로 이상 정보 전송
                                 var log = "";
@@ -564,8 +564,8 @@ namespace ZalsaDex
             }
             catch (Exception e)
             {
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, string.Format("서버접속 오류가 발생하였습니다.\r\n[{0}]", e.Message));
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, string.Format("서버접속 오류가 발생하였습니다.\r\n[{0}]", e.Message));
             }
 
             return;
@@ -577,8 +577,8 @@ namespace ZalsaDex
 
             if (string.IsNullOrWhiteSpace(strApproveKey))
             {
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, "먼저 인증키 등록을 하시기 바랍니다.");
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, "먼저 인증키 등록을 하시기 바랍니다.");
 
                 BeginInvoke(new Action(() =>
                 {
@@ -671,8 +671,8 @@ namespace ZalsaDex
                                 periodApproveLabel.Text = USER_MEMBER.approveYnName;
                                 approveDescLabel.Text = USER_MEMBER.approveDesc;
 
-                                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                                CommonFunction.WriteMessage(messagTextBox, "[프로그램 인증완료] 정상적인 망고트레이딩 인증키 입니다.");
+                                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                                CommonFunction.WriteMessage(messageTextBox, "[프로그램 인증완료] 정상적인 망고트레이딩 인증키 입니다.");
 
                                 // Auto-start logs in first when needed; starting the condition
                                 // happens on a later check once the session exists.
@@ -695,9 +695,9 @@ namespace ZalsaDex
                                 highSearchButton.Enabled = false;
                                 allSellStockButton.Enabled = false;
 
-                                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                                CommonFunction.WriteMessage(messagTextBox, "망고트레이딩 인증키가 유효하지 않습니다.");
-                                CommonFunction.WriteMessage(messagTextBox, "인증키를 등록하시거나 서비스 연장신청 하시기 바랍니다.");
+                                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                                CommonFunction.WriteMessage(messageTextBox, "망고트레이딩 인증키가 유효하지 않습니다.");
+                                CommonFunction.WriteMessage(messageTextBox, "인증키를 등록하시거나 서비스 연장신청 하시기 바랍니다.");
 
                                 BeginInvoke(new Action(() =>
                                 {
@@ -712,8 +712,8 @@ namespace ZalsaDex
             }
             catch (Exception e)
             {
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, string.Format("서버접속 오류가 발생하였습니다.\r\n[{0}]", e.Message));
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, string.Format("서버접속 오류가 발생하였습니다.\r\n[{0}]", e.Message));
             }
 
             return;
@@ -786,8 +786,8 @@ namespace ZalsaDex
                 // way.
                 saveOrder();
 
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, "[매도제외설정]" + "[" + 종목명 + "]" + "[" + 매도제외.ToString() + "]");
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, "[매도제외설정]" + "[" + 종목명 + "]" + "[" + 매도제외.ToString() + "]");
             }
             else if (e.ColumnIndex == 1 && e.RowIndex != -1)
             {

@@ -400,9 +400,9 @@ namespace ZalsaDex
                                         }
                                         else
                                         {
-                                            CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                                            CommonFunction.WriteMessage(messagTextBox, "분할매수 매수주문이 실패하였습니다.");
-                                            CommonFunction.WriteMessage(messagTextBox, "[분할매수 매수요청 실패][" + sCode + "][" + sName + "][" + result_BuyOrder + "]");
+                                            CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                                            CommonFunction.WriteMessage(messageTextBox, "분할매수 매수주문이 실패하였습니다.");
+                                            CommonFunction.WriteMessage(messageTextBox, "[분할매수 매수요청 실패][" + sCode + "][" + sName + "][" + result_BuyOrder + "]");
                                         }
                                         // Leaving the row loop here means no other row and none of
                                         // the sell rules run for this tick once a quantity was
@@ -507,9 +507,9 @@ namespace ZalsaDex
                                         }
                                         else
                                         {
-                                            CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                                            CommonFunction.WriteMessage(messagTextBox, "불타기 매수주문이 실패하였습니다.");
-                                            CommonFunction.WriteMessage(messagTextBox, "[불타기 매수요청 실패][" + sCode + "][" + sName + "][" + result_BuyOrder + "]");
+                                            CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                                            CommonFunction.WriteMessage(messageTextBox, "불타기 매수주문이 실패하였습니다.");
+                                            CommonFunction.WriteMessage(messageTextBox, "[불타기 매수요청 실패][" + sCode + "][" + sName + "][" + result_BuyOrder + "]");
                                         }
                                         // As with averaging, this ends the row loop for this tick
                                         // once a quantity was computed.
@@ -564,9 +564,9 @@ namespace ZalsaDex
                                             // and are not logged.
                                             if (result_sellOrder != 0 && result_sellOrder != 2)
                                             {
-                                                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                                                CommonFunction.WriteMessage(messagTextBox, "자동주문 매도주문이 실패하였습니다.");
-                                                CommonFunction.WriteMessage(messagTextBox, "[자동주문 매도요청 실패][" + sCode + "][" + sName + "][" + result_sellOrder + "]");
+                                                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                                                CommonFunction.WriteMessage(messageTextBox, "자동주문 매도주문이 실패하였습니다.");
+                                                CommonFunction.WriteMessage(messageTextBox, "[자동주문 매도요청 실패][" + sCode + "][" + sName + "][" + result_sellOrder + "]");
                                             }
                                             break;
                                         }
@@ -778,9 +778,9 @@ namespace ZalsaDex
 
                                         if (result_sellOrder != 0 && result_sellOrder != 2)
                                         {
-                                            CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                                            CommonFunction.WriteMessage(messagTextBox, "자동주문 매도주문이 실패하였습니다.");
-                                            CommonFunction.WriteMessage(messagTextBox, "[자동주문 매도요청 실패][" + sCode + "][" + sName + "][" + result_sellOrder + "]");
+                                            CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                                            CommonFunction.WriteMessage(messageTextBox, "자동주문 매도주문이 실패하였습니다.");
+                                            CommonFunction.WriteMessage(messageTextBox, "[자동주문 매도요청 실패][" + sCode + "][" + sName + "][" + result_sellOrder + "]");
                                         }
                                         break;
                                     }
@@ -1077,9 +1077,9 @@ namespace ZalsaDex
                                         // Results 0 and 2 are not logged as failures.
                                         if (result_sellOrder != 0 && result_sellOrder != 2)
                                         {
-                                            CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                                            CommonFunction.WriteMessage(messagTextBox, "매도주문(손실제한)이 실패하였습니다.");
-                                            CommonFunction.WriteMessage(messagTextBox, "[매도주문(손실제한) 실패][" + sCode + "][" + sName + "][" + result_sellOrder + "]");
+                                            CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                                            CommonFunction.WriteMessage(messageTextBox, "매도주문(손실제한)이 실패하였습니다.");
+                                            CommonFunction.WriteMessage(messageTextBox, "[매도주문(손실제한) 실패][" + sCode + "][" + sName + "][" + result_sellOrder + "]");
                                         }
                                         break;
                                     }
@@ -1126,10 +1126,10 @@ namespace ZalsaDex
             }
             catch (Exception ex)
             {
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
                 // The raw message is logged with the error so the input that caused the failure
                 // can be checked.
-                CommonFunction.WriteMessage(messagTextBox, String.Format("[Ws_OnMessage]오류가 발생하였습니다.\r\n에러: {0}\r\n[{1}]", ex.Message, requestMsg));
+                CommonFunction.WriteMessage(messageTextBox, String.Format("[Ws_OnMessage]오류가 발생하였습니다.\r\n에러: {0}\r\n[{1}]", ex.Message, requestMsg));
             }
         }
     }

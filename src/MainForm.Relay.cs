@@ -188,12 +188,12 @@ namespace ZalsaDex
             loadOrder();
             loadAutoConfig();
 
-            CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-            CommonFunction.WriteMessage(messagTextBox, "자동매매 프로그램이 실행되었습니다.");
-            CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-            CommonFunction.WriteMessage(messagTextBox, "1. 먼저 'OKX 로그인' 버튼을 클릭 합니다.");
-            CommonFunction.WriteMessage(messagTextBox, "2. 자동매매 주문설정 항목들을 셋팅 합니다.");
-            CommonFunction.WriteMessage(messagTextBox, "3. '자동매매 시작' 버튼을 클릭합니다.");
+            CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+            CommonFunction.WriteMessage(messageTextBox, "자동매매 프로그램이 실행되었습니다.");
+            CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+            CommonFunction.WriteMessage(messageTextBox, "1. 먼저 'OKX 로그인' 버튼을 클릭 합니다.");
+            CommonFunction.WriteMessage(messageTextBox, "2. 자동매매 주문설정 항목들을 셋팅 합니다.");
+            CommonFunction.WriteMessage(messageTextBox, "3. '자동매매 시작' 버튼을 클릭합니다.");
 
             // Set after the config loads, so handlers that check isFirstAuto can tell startup
             // loading from later user changes.
@@ -279,8 +279,8 @@ namespace ZalsaDex
 
         private void stopCondition()
         {
-            CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-            CommonFunction.WriteMessage(messagTextBox, "자동매매가 중지되었습니다.");
+            CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+            CommonFunction.WriteMessage(messageTextBox, "자동매매가 중지되었습니다.");
             // When not logged in, only the warning is shown; the socket stays open and isTrading
             // is not cleared. The "stopped" message above is written in either case.
             if (!Common.isLogin)
@@ -318,8 +318,8 @@ namespace ZalsaDex
 
             if(string.IsNullOrWhiteSpace(authKey))
             {
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, "망고트레이딩 키값이 확인되지 않아 망고트레이딩 서버 접속을 할 수 없습니다.");
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, "망고트레이딩 키값이 확인되지 않아 망고트레이딩 서버 접속을 할 수 없습니다.");
                 return;
             }
 
@@ -358,9 +358,9 @@ namespace ZalsaDex
                 mangoClient.Stop();
 
                 updateMangoStatus("disconnected");
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, "망고트레이딩 서버와 정상적으로 웹소켓 연결이 종료 되었습니다.");
-                CommonFunction.WriteMessage(messagTextBox, "다시 접속하시려면 '자동매매 시작' 버튼을 클릭 하세요.");
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, "망고트레이딩 서버와 정상적으로 웹소켓 연결이 종료 되었습니다.");
+                CommonFunction.WriteMessage(messageTextBox, "다시 접속하시려면 '자동매매 시작' 버튼을 클릭 하세요.");
             }
         }
 
@@ -440,10 +440,10 @@ namespace ZalsaDex
             }
             catch (Exception ex)
             {
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
                 // Returning 1 signals failure to the caller; rows processed before the exception
                 // keep their updated values.
-                CommonFunction.WriteMessage(messagTextBox, $"[ 발생하였습니다.\r\n[{ex.Message}]");
+                CommonFunction.WriteMessage(messageTextBox, $"[ 발생하였습니다.\r\n[{ex.Message}]");
                 return 1;
             }
             return 0;
@@ -471,10 +471,10 @@ namespace ZalsaDex
                     highSearchButton.Enabled = false;
                     allSellStockButton.Enabled = false;
 
-                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                    CommonFunction.WriteMessage(messagTextBox, "해당인증키는 이미 다른 프로그램에서 접속중입니다.");
-                    CommonFunction.WriteMessage(messagTextBox, "1개의 인증키당 1개의 접속만 허용됩니다.");
-                    CommonFunction.WriteMessage(messagTextBox, "인증키와 이중접속여부 확인 바랍니다.");
+                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messageTextBox, "해당인증키는 이미 다른 프로그램에서 접속중입니다.");
+                    CommonFunction.WriteMessage(messageTextBox, "1개의 인증키당 1개의 접속만 허용됩니다.");
+                    CommonFunction.WriteMessage(messageTextBox, "인증키와 이중접속여부 확인 바랍니다.");
                     this.BeginInvoke((Action)(() =>
                     {
                         MessageBox.Show(
@@ -496,9 +496,9 @@ namespace ZalsaDex
                 {
                     updateMangoStatus("force_disconnect");
 
-                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                    CommonFunction.WriteMessage(messagTextBox, "망고트레이딩 웹소켓이 강제 종료되었습니다.");
-                    CommonFunction.WriteMessage(messagTextBox, "인증키를 확인해 주세요.");
+                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messageTextBox, "망고트레이딩 웹소켓이 강제 종료되었습니다.");
+                    CommonFunction.WriteMessage(messageTextBox, "인증키를 확인해 주세요.");
 
                     stopCondition();
                     return;
@@ -508,10 +508,10 @@ namespace ZalsaDex
                 {
                     updateMangoStatus("invalid");
 
-                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                    CommonFunction.WriteMessage(messagTextBox, "망고트레이딩 인증키가 유효하지 않습니다.");
-                    CommonFunction.WriteMessage(messagTextBox, "인증키를 확인해 주세요.");
-                    CommonFunction.WriteMessage(messagTextBox, "접속을 종료합니다.");
+                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messageTextBox, "망고트레이딩 인증키가 유효하지 않습니다.");
+                    CommonFunction.WriteMessage(messageTextBox, "인증키를 확인해 주세요.");
+                    CommonFunction.WriteMessage(messageTextBox, "접속을 종료합니다.");
 
                     stopCondition();
                     return;
@@ -520,9 +520,9 @@ namespace ZalsaDex
                 if ("CONNECT_SUCCESS".Equals(wsData.type))
                 {
                     updateMangoStatus("connected");
-                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                    CommonFunction.WriteMessage(messagTextBox, "망고트레이딩 서버와 정상적으로 웹소켓 연결 되었습니다.");
-                    CommonFunction.WriteMessage(messagTextBox, "트레이딩뷰 웹훅 수신 대기중입니다.");
+                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messageTextBox, "망고트레이딩 서버와 정상적으로 웹소켓 연결 되었습니다.");
+                    CommonFunction.WriteMessage(messageTextBox, "트레이딩뷰 웹훅 수신 대기중입니다.");
                     return;
                 }
 
@@ -541,15 +541,15 @@ namespace ZalsaDex
                 tradingViewGridView["tradingview_timereceive", 0].Value = timeNow;
                 tradingViewGridView["tradingview_message", 0].Value = requestMsg;
 
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, "[구분]트레이딩뷰 신호수신");
-                CommonFunction.WriteMessage(messagTextBox, "[거래소]" + wsData.exchange);
-                CommonFunction.WriteMessage(messagTextBox, "[종목코드]" + wsData.ticker);
-                CommonFunction.WriteMessage(messagTextBox, "[주문가격]" + wsData.price);
-                CommonFunction.WriteMessage(messagTextBox, "[포지션]" + wsData.position);
-                CommonFunction.WriteMessage(messagTextBox, "[주문구분]" + wsData.action);
-                CommonFunction.WriteMessage(messagTextBox, "[접수시간]" + timeNow);
-                CommonFunction.WriteMessage(messagTextBox, "[메시지]" + requestMsg);
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, "[구분]트레이딩뷰 신호수신");
+                CommonFunction.WriteMessage(messageTextBox, "[거래소]" + wsData.exchange);
+                CommonFunction.WriteMessage(messageTextBox, "[종목코드]" + wsData.ticker);
+                CommonFunction.WriteMessage(messageTextBox, "[주문가격]" + wsData.price);
+                CommonFunction.WriteMessage(messageTextBox, "[포지션]" + wsData.position);
+                CommonFunction.WriteMessage(messageTextBox, "[주문구분]" + wsData.action);
+                CommonFunction.WriteMessage(messageTextBox, "[접수시간]" + timeNow);
+                CommonFunction.WriteMessage(messageTextBox, "[메시지]" + requestMsg);
 
                 // 텔레그램 알림
                 string telegramMsg = "";
@@ -567,8 +567,8 @@ namespace ZalsaDex
                 // Such failures fall through to the catch block.
                 if (!wsData.exchange.Equals("OKX"))
                 {
-                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                    CommonFunction.WriteMessage(messagTextBox, "[트레이딩뷰 주문] 지원하지 않는 거래소입니다: " + wsData.exchange);
+                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messageTextBox, "[트레이딩뷰 주문] 지원하지 않는 거래소입니다: " + wsData.exchange);
                     return;
                 }
 
@@ -576,8 +576,8 @@ namespace ZalsaDex
                 // here.
                 if (!wsData.ticker.EndsWith(".P"))
                 {
-                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                    CommonFunction.WriteMessage(messagTextBox, "[트레이딩뷰 주문] 선물 차트(.P)가 아닙니다. 현물 신호는 무시됩니다: " + wsData.ticker);
+                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messageTextBox, "[트레이딩뷰 주문] 선물 차트(.P)가 아닙니다. 현물 신호는 무시됩니다: " + wsData.ticker);
                     return;
                 }
 
@@ -586,44 +586,44 @@ namespace ZalsaDex
                 // invariant culture. A value can pass here and still fail later.
                 if (string.IsNullOrWhiteSpace(wsData.price) || !double.TryParse(wsData.price, out parsedPrice))
                 {
-                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                    CommonFunction.WriteMessage(messagTextBox, $"[트레이딩뷰 주문]신호가 수신되었느나 주문가격(price) 값이 정확하지 않습니다.\r\n[{wsData.price}]");
+                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messageTextBox, $"[트레이딩뷰 주문]신호가 수신되었느나 주문가격(price) 값이 정확하지 않습니다.\r\n[{wsData.price}]");
                     return;
                 }
 
                 if (string.IsNullOrWhiteSpace(wsData.position))
                 {
-                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                    CommonFunction.WriteMessage(messagTextBox, $"[트레이딩뷰 주문]신호가 수신되었느나 포지션(position) 값이 정확하지 않습니다.(long,short)\r\n[{wsData.position}]");
+                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messageTextBox, $"[트레이딩뷰 주문]신호가 수신되었느나 포지션(position) 값이 정확하지 않습니다.(long,short)\r\n[{wsData.position}]");
                     return;
                 }
 
                 if (wsData.position != "long" && wsData.position != "short")
                 {
-                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                    CommonFunction.WriteMessage(messagTextBox, $"[트레이딩뷰 주문]신호가 수신되었느나 포지션(position) 값이 정확하지 않습니다.(long,short)\r\n[{wsData.position}]");
+                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messageTextBox, $"[트레이딩뷰 주문]신호가 수신되었느나 포지션(position) 값이 정확하지 않습니다.(long,short)\r\n[{wsData.position}]");
                     return;
                 }
 
                 if (string.IsNullOrWhiteSpace(wsData.action))
                 {
-                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                    CommonFunction.WriteMessage(messagTextBox, $"[트레이딩뷰 주문]신호가 수신되었느나 주문구분(action) 값이 정확하지 않습니다.(buy,sell)\r\n[{wsData.action}]");
+                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messageTextBox, $"[트레이딩뷰 주문]신호가 수신되었느나 주문구분(action) 값이 정확하지 않습니다.(buy,sell)\r\n[{wsData.action}]");
                     return;
                 }
 
                 if (wsData.action != "open" && wsData.action != "close")
                 {
-                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                    CommonFunction.WriteMessage(messagTextBox, $"[트레이딩뷰 주문]신호가 수신되었느나 주문구분(action) 값이 정확하지 않습니다.(buy,sell)\r\n[{wsData.action}]");
+                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messageTextBox, $"[트레이딩뷰 주문]신호가 수신되었느나 주문구분(action) 값이 정확하지 않습니다.(buy,sell)\r\n[{wsData.action}]");
                     return;
                 }
 
                 // 처리한 신호 기록, 이미 처리한 신호(timenow)는 건너뜀 (100건 초과 시 50건 정리, timenow 없는 신호는 기록하지 않음)
                 if (!string.IsNullOrEmpty(wsData.timenow) && !processedSignalIds.Add(wsData.timenow))
                 {
-                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                    CommonFunction.WriteMessage(messagTextBox, "[트레이딩뷰 주문] 이미 처리한 신호입니다. 무시됩니다: " + wsData.timenow);
+                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                    CommonFunction.WriteMessage(messageTextBox, "[트레이딩뷰 주문] 이미 처리한 신호입니다. 무시됩니다: " + wsData.timenow);
                     return;
                 }
                 if (processedSignalIds.Count > 100)
@@ -650,8 +650,8 @@ namespace ZalsaDex
                                 // aborts the signal through the catch.
                                 if (instId.Equals(exceptMarketDataGridView["제외_종목코드", i].Value.ToString()))
                                 {
-                                    CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                                    CommonFunction.WriteMessage(messagTextBox, $"[트레이딩뷰 주문]매수제외 종목으로 매수하지 않습니다.\r\n[{instId}]");
+                                    CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                                    CommonFunction.WriteMessage(messageTextBox, $"[트레이딩뷰 주문]매수제외 종목으로 매수하지 않습니다.\r\n[{instId}]");
                                     return;
                                 }
                             }
@@ -679,8 +679,8 @@ namespace ZalsaDex
 
                         if (!isBuyTarget)
                         {
-                            CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                            CommonFunction.WriteMessage(messagTextBox, $"[트레이딩뷰 주문]매수대상 종목이 아니어서 매수하지 않습니다.\r\n[{instId}]");
+                            CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                            CommonFunction.WriteMessage(messageTextBox, $"[트레이딩뷰 주문]매수대상 종목이 아니어서 매수하지 않습니다.\r\n[{instId}]");
                             return;
                         }
 
@@ -690,8 +690,8 @@ namespace ZalsaDex
                     }
                     else
                     {
-                        CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                        CommonFunction.WriteMessage(messagTextBox, $"[트레이딩뷰 주문]매수 수신되었으나 자동매수 설정이 아닙니다.\r\n[{instId}]");
+                        CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                        CommonFunction.WriteMessage(messageTextBox, $"[트레이딩뷰 주문]매수 수신되었으나 자동매수 설정이 아닙니다.\r\n[{instId}]");
                         return;
                     }
                 }
@@ -705,16 +705,16 @@ namespace ZalsaDex
                     }
                     else
                     {
-                        CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                        CommonFunction.WriteMessage(messagTextBox, $"[트레이딩뷰 주문]매도 수신되었으나 자동매도 설정이 아닙니다.\r\n[{instId}]");
+                        CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                        CommonFunction.WriteMessage(messageTextBox, $"[트레이딩뷰 주문]매도 수신되었으나 자동매도 설정이 아닙니다.\r\n[{instId}]");
                         return;
                     }
                 }
             }
             catch (Exception ex)
             {
-                CommonFunction.WriteMessage(messagTextBox, "-------------------------------------------");
-                CommonFunction.WriteMessage(messagTextBox, $"[트레이딩뷰 주문]오류가 발생하였습니다.\r\n[{ex.Message}]");
+                CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
+                CommonFunction.WriteMessage(messageTextBox, $"[트레이딩뷰 주문]오류가 발생하였습니다.\r\n[{ex.Message}]");
             }
         }
 

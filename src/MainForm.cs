@@ -117,7 +117,7 @@ namespace ZalsaDex
         private GroupBox groupBox5;
         private Button stopButton;
         private GroupBox groupBox6;
-        private RichTextBox messagTextBox;
+        private RichTextBox messageTextBox;
         private TableLayoutPanel tableLayoutPanel10;
         private NumericUpDown stopLossNumericUpDown;
         private CheckBox stopLossCheckBox;

@@ -93,7 +93,7 @@ namespace ZalsaDex.Tests
 
         private static T C<T>(MainForm f, string name) => TestHost.Get<T>(f, name);
 
-        private static string Log(MainForm f) => C<RichTextBox>(f, "messagTextBox").Text;
+        private static string Log(MainForm f) => C<RichTextBox>(f, "messageTextBox").Text;
 
         private static DataGridView Grid(MainForm f, string name) => C<DataGridView>(f, name);
 

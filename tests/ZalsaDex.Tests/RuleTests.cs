@@ -119,7 +119,7 @@ namespace ZalsaDex.Tests
 
         public List<ItemInfo> List(string name) => TestHost.Get<List<ItemInfo>>(Form, name);
 
-        public string Log => TestHost.Get<RichTextBox>(Form, "messagTextBox").Text;
+        public string Log => TestHost.Get<RichTextBox>(Form, "messageTextBox").Text;
 
         public static string Str(decimal d) => d.ToString("0.##########", CultureInfo.InvariantCulture);
 
