@@ -21,36 +21,36 @@ namespace ZalsaDex
                 // The message is expected to carry a `data` array. Only its first element is used,
                 // even if the exchange packs several tickers into one push.
                 WsMarketChannel response = JsonConvert.DeserializeObject<WsMarketChannel>(requestMsg);
-                OkxTicker message = null;
+                OkxTicker ticker = null;
                 if (response.data != null)
                 {
                     // Indexing `data[0]` on an empty array throws, and the catch block handles it
                     // as an ordinary error.
-                    message = response.data[0];
+                    ticker = response.data[0];
                 }
                 // Control or subscription messages with no `data` end here without touching the
                 // UI.
-                if (message == null)
+                if (ticker == null)
                 {
                     return;
                 }
-                string sCode = message.instId;
-                string sName = message.instId;
+                string sCode = ticker.instId;
+                string sName = ticker.instId;
 
                 // A missing last or open24h price falls back to 1. The price and the day change
                 // are then computed against 1, not skipped. `decimal.Parse` uses the current
                 // thread culture.
-                System.Decimal price = (message.last == null) ? 1 : decimal.Parse(message.last);
+                System.Decimal price = (ticker.last == null) ? 1 : decimal.Parse(ticker.last);
                 // The open price over the last 24 hours is the base for every "day change" figure
                 // in this method, not a previous day's close.
-                System.Decimal preprice = (message.open24h == null) ? 1 : decimal.Parse(message.open24h);
+                System.Decimal open24hPrice = (ticker.open24h == null) ? 1 : decimal.Parse(ticker.open24h);
 
                 //BTC라벨에 현황 표시
                 if (sCode.Equals("BTC-USDT-SWAP"))
                 {
                     // For example, price 105 and open 100 give (105 - 100) / 100 * 100 = 5, shown
                     // as "5.00". If open24h parses to 0, this division throws.
-                    decimal dayrate = (((decimal)price - (decimal)preprice) / (decimal)preprice) * (decimal)100.0;
+                    decimal dayrate = ((price - open24hPrice) / open24hPrice) * 100;
                     btcRateLabel.Text = String.Format("{0:F2}", dayrate);
 
                     if (dayrate > 0)
@@ -83,14 +83,14 @@ namespace ZalsaDex
                         {
                             // Cells are stored as formatted text, so thousands separators are
                             // stripped before parsing.
-                            int baej = int.Parse(this.stockDataGridView["잔고_레버리지", i].Value.ToString().Replace(",", ""));
+                            int 레버리지 = int.Parse(this.stockDataGridView["잔고_레버리지", i].Value.ToString().Replace(",", ""));
                             decimal HPCurrent = price;
                             decimal HPvol = decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", ""));
                             decimal HPableQ = decimal.Parse(this.stockDataGridView["잔고_가능수량", i].Value.ToString().Replace(",", ""));
                             decimal HPavgPrice = decimal.Parse(this.stockDataGridView["잔고_매입가", i].Value.ToString().Replace(",", ""));
                             decimal HPOrgAmount = decimal.Parse(this.stockDataGridView["잔고_매입금액", i].Value.ToString().Replace(",", ""));
 
-                            string jipyung = this.stockDataGridView["잔고_포지션", i].Value.ToString();
+                            string 포지션 = this.stockDataGridView["잔고_포지션", i].Value.ToString();
                             // The contract value converts contract count into coin quantity. If
                             // the instrument is not in Common.marketList, `Find` returns null and
                             // reading `ctVal` throws.
@@ -102,13 +102,13 @@ namespace ZalsaDex
                             // This is still the long-side P&L. The short case is flipped just
                             // below.
                             decimal 손익_금액 = 평가금액 - HPOrgAmount;
-                            decimal 전일_대비등락율 = (((decimal)price - (decimal)preprice) / (decimal)preprice) * (decimal)100.0;
+                            decimal 전일_대비등락율 = ((price - open24hPrice) / open24hPrice) * 100;
                             // The rate is leveraged. For example, an average price of 100, a
                             // current price of 102 and leverage 10 give (102 - 100) / 100 * 10 *
                             // 100 = 20.
-                            System.Decimal 평가손익율 = ((HPCurrent - HPavgPrice) / HPavgPrice) * (decimal)(int)baej * (decimal)100;
+                            System.Decimal 평가손익율 = ((HPCurrent - HPavgPrice) / HPavgPrice) * 레버리지 * 100;
 
-                            if ("short".Equals(jipyung))
+                            if ("short".Equals(포지션))
                             {
                                 // A short gains when the price falls, so both the rate and the
                                 // amount change sign.
@@ -192,7 +192,7 @@ namespace ZalsaDex
                             decimal HPavgPrice = decimal.Parse(this.stockDataGridView["잔고_매입가", i].Value.ToString().Replace(",", ""));
                             // This value is read from the 잔고_매입금액 column. The percentage order
                             // sizes below are taken as a share of it.
-                            decimal 평가손익 = decimal.Parse(this.stockDataGridView["잔고_매입금액", i].Value.ToString().Replace(",", ""));
+                            decimal 매입금액 = decimal.Parse(this.stockDataGridView["잔고_매입금액", i].Value.ToString().Replace(",", ""));
 
                             int 레버리지 = int.Parse(this.stockDataGridView["잔고_레버리지", i].Value.ToString().Replace(",", ""));
                             string 포지션 = this.stockDataGridView["잔고_포지션", i].Value.ToString();
@@ -200,7 +200,7 @@ namespace ZalsaDex
                             // This is the same leveraged rate as in the display pass. Every
                             // trading threshold below is compared against this percentage, not
                             // against price.
-                            decimal 평가손익율 = ((HPCurrent - HPavgPrice) / HPavgPrice) * (decimal)(int)레버리지 * (decimal)100;
+                            decimal 평가손익율 = ((HPCurrent - HPavgPrice) / HPavgPrice) * 레버리지 * 100;
 
                             if ("short".Equals(포지션))
                             {
@@ -251,37 +251,37 @@ namespace ZalsaDex
                                     자동매수_물타기_손실별 = waterRateNumericUpDown1.Value;
                                     // Fixed mode uses the whole-number amount from the control.
                                     // Any fraction is cut off by the int cast.
-                                    자동매수_물타기_금액 = (decimal)(int)waterCountNumericUpDown1.Value;
+                                    자동매수_물타기_금액 = (int)waterCountNumericUpDown1.Value;
                                     if (waterRadioButton1.Checked)
-                                        자동매수_물타기_금액 = (decimal)(int)(평가손익 * ((decimal)(int)waterPercentNumericUpDown1.Value * 0.01M));
+                                        자동매수_물타기_금액 = (int)(매입금액 * ((int)waterPercentNumericUpDown1.Value * 0.01M));
                                 }
                                 else if (waterCheckBox2.Checked && 분할매수횟수 == 1)
                                 {
                                     자동매수_물타기_손실별 = waterRateNumericUpDown2.Value;
-                                    자동매수_물타기_금액 = (decimal)(int)waterCountNumericUpDown2.Value;
+                                    자동매수_물타기_금액 = (int)waterCountNumericUpDown2.Value;
                                     if (waterRadioButton1.Checked)
-                                        자동매수_물타기_금액 = (decimal)(int)(평가손익 * ((decimal)(int)waterPercentNumericUpDown2.Value * 0.01M));
+                                        자동매수_물타기_금액 = (int)(매입금액 * ((int)waterPercentNumericUpDown2.Value * 0.01M));
                                 }
                                 else if (waterCheckBox3.Checked && 분할매수횟수 == 2)
                                 {
                                     자동매수_물타기_손실별 = waterRateNumericUpDown3.Value;
-                                    자동매수_물타기_금액 = (decimal)(int)waterCountNumericUpDown3.Value;
+                                    자동매수_물타기_금액 = (int)waterCountNumericUpDown3.Value;
                                     if (waterRadioButton1.Checked)
-                                        자동매수_물타기_금액 = (decimal)(int)(평가손익 * ((decimal)(int)waterPercentNumericUpDown3.Value * 0.01M));
+                                        자동매수_물타기_금액 = (int)(매입금액 * ((int)waterPercentNumericUpDown3.Value * 0.01M));
                                 }
                                 else if (waterCheckBox4.Checked && 분할매수횟수 == 3)
                                 {
                                     자동매수_물타기_손실별 = waterRateNumericUpDown4.Value;
-                                    자동매수_물타기_금액 = (decimal)(int)waterCountNumericUpDown4.Value;
+                                    자동매수_물타기_금액 = (int)waterCountNumericUpDown4.Value;
                                     if (waterRadioButton1.Checked)
-                                        자동매수_물타기_금액 = (decimal)(int)(평가손익 * ((decimal)(int)waterPercentNumericUpDown4.Value * 0.01M));
+                                        자동매수_물타기_금액 = (int)(매입금액 * ((int)waterPercentNumericUpDown4.Value * 0.01M));
                                 }
                                 else if (waterCheckBox5.Checked && 분할매수횟수 == 4)
                                 {
                                     자동매수_물타기_손실별 = waterRateNumericUpDown5.Value;
-                                    자동매수_물타기_금액 = (decimal)(int)waterCountNumericUpDown5.Value;
+                                    자동매수_물타기_금액 = (int)waterCountNumericUpDown5.Value;
                                     if (waterRadioButton1.Checked)
-                                        자동매수_물타기_금액 = (decimal)(int)(평가손익 * ((decimal)(int)waterPercentNumericUpDown5.Value * 0.01M));
+                                        자동매수_물타기_금액 = (int)(매입금액 * ((int)waterPercentNumericUpDown5.Value * 0.01M));
                                 }
 
                                 // Selection is blocked while this code and position already have
@@ -307,7 +307,7 @@ namespace ZalsaDex
                                 {
                                     // The quantity is the amount divided by the price. For
                                     // example, 185 / 37 = 5. A zero price throws here.
-                                    decimal 주문수량 = (decimal)(int)(자동매수_물타기_금액) / (decimal)HPCurrent; //주문수량
+                                    decimal 주문수량 = (int)자동매수_물타기_금액 / HPCurrent; //주문수량
 
                                     if (주문수량 > 0)
                                     {
@@ -352,47 +352,47 @@ namespace ZalsaDex
                                                 // averaging stage also triggers a buy on the
                                                 // opposite side. The check runs against the count
                                                 // just raised.
-                                                string time = waterReverseComboBox.Text;
-                                                bool isTime = false;
+                                                string reverseStage = waterReverseComboBox.Text;
+                                                bool isReverseStage = false;
                                                 // The opposite side of the current position.
                                                 string 반대포지션 = 포지션.Equals("long") ? "short" : "long";
-                                                if (time.Equals("1차") && 분할매수횟수 == 1)
+                                                if (reverseStage.Equals("1차") && 분할매수횟수 == 1)
                                                 {
-                                                    isTime = true;
+                                                    isReverseStage = true;
                                                 }
-                                                else if (time.Equals("2차") && 분할매수횟수 == 2)
+                                                else if (reverseStage.Equals("2차") && 분할매수횟수 == 2)
                                                 {
-                                                    isTime = true;
+                                                    isReverseStage = true;
                                                 }
-                                                else if (time.Equals("3차") && 분할매수횟수 == 3)
+                                                else if (reverseStage.Equals("3차") && 분할매수횟수 == 3)
                                                 {
-                                                    isTime = true;
+                                                    isReverseStage = true;
                                                 }
-                                                else if (time.Equals("4차") && 분할매수횟수 == 4)
+                                                else if (reverseStage.Equals("4차") && 분할매수횟수 == 4)
                                                 {
-                                                    isTime = true;
+                                                    isReverseStage = true;
                                                 }
-                                                else if (time.Equals("5차") && 분할매수횟수 == 5)
+                                                else if (reverseStage.Equals("5차") && 분할매수횟수 == 5)
                                                 {
-                                                    isTime = true;
+                                                    isReverseStage = true;
                                                 }
 
-                                                if (isTime)
+                                                if (isReverseStage)
                                                 {
                                                     // The opposite-side amount has its own fixed or
                                                     // percent setting, computed the same way as the
                                                     // averaging amount.
-                                                    decimal item_Rate = (decimal)(int)waterReverseCountNumericUpDown.Value;
+                                                    decimal 반대매수_금액 = (int)waterReverseCountNumericUpDown.Value;
                                                     if (waterReverseRadioButton1.Checked)
-                                                        item_Rate = (decimal)(int)(평가손익 * ((decimal)(int)waterReversePercentNumericUpDown.Value * 0.01M));
-                                                    if(item_Rate > 0 && HPCurrent != 0)
+                                                        반대매수_금액 = (int)(매입금액 * ((int)waterReversePercentNumericUpDown.Value * 0.01M));
+                                                    if(반대매수_금액 > 0 && HPCurrent != 0)
                                                     {
-                                                        decimal 주문수량1 = (decimal)(int)(자동매수_물타기_금액) / (decimal)HPCurrent; //주문수량
+                                                        decimal 주문수량1 = (int)자동매수_물타기_금액 / HPCurrent; //주문수량
                                                         if (주문수량1 > 0)
                                                         {
                                                             // The result of this order is not checked, and it
                                                             // does not change any counter for this row.
-                                                            buyOrder("매수주문(반대)", sCode, 주문수량1, HPCurrent, item_Rate, 반대포지션, 레버리지, false);
+                                                            buyOrder("매수주문(반대)", sCode, 주문수량1, HPCurrent, 반대매수_금액, 반대포지션, 레버리지, false);
                                                         }
                                                     }
                                                 }
@@ -419,45 +419,45 @@ namespace ZalsaDex
                             //--------------------------------------------------
                             if (isTrading && autoBuyAllCheckBox.Checked && waterUpCheckBox.Checked)
                             {
-                                decimal 자동매수_물타기_손실별 = 0;
-                                decimal 자동매수_물타기_금액 = 0;
+                                decimal 자동매수_불타기_이익율 = 0;
+                                decimal 자동매수_불타기_금액 = 0;
 
                                 // Pyramiding stages follow a separate counter, 분할매수횟수이익, so
                                 // profit-side and loss-side buys progress independently.
                                 if (waterUpCheckBox1.Checked && 분할매수횟수이익 == 0)
                                 {
-                                    자동매수_물타기_손실별 = waterUpRateNumericUpDown1.Value;
-                                    자동매수_물타기_금액 = (decimal)(int)waterUpCountNumericUpDown1.Value;
+                                    자동매수_불타기_이익율 = waterUpRateNumericUpDown1.Value;
+                                    자동매수_불타기_금액 = (int)waterUpCountNumericUpDown1.Value;
                                     if (waterUpRadioButton1.Checked)
-                                        자동매수_물타기_금액 = (decimal)(int)(평가손익 * ((decimal)(int)waterUpPercentNumericUpDown1.Value * 0.01M));
+                                        자동매수_불타기_금액 = (int)(매입금액 * ((int)waterUpPercentNumericUpDown1.Value * 0.01M));
                                 }
                                 else if (waterUpCheckBox2.Checked && 분할매수횟수이익 == 1)
                                 {
-                                    자동매수_물타기_손실별 = waterUpRateNumericUpDown2.Value;
-                                    자동매수_물타기_금액 = (decimal)(int)waterUpCountNumericUpDown2.Value;
+                                    자동매수_불타기_이익율 = waterUpRateNumericUpDown2.Value;
+                                    자동매수_불타기_금액 = (int)waterUpCountNumericUpDown2.Value;
                                     if (waterUpRadioButton1.Checked)
-                                        자동매수_물타기_금액 = (decimal)(int)(평가손익 * ((decimal)(int)waterUpPercentNumericUpDown2.Value * 0.01M));
+                                        자동매수_불타기_금액 = (int)(매입금액 * ((int)waterUpPercentNumericUpDown2.Value * 0.01M));
                                 }
                                 else if (waterUpCheckBox3.Checked && 분할매수횟수이익 == 2)
                                 {
-                                    자동매수_물타기_손실별 = waterUpRateNumericUpDown3.Value;
-                                    자동매수_물타기_금액 = (decimal)(int)waterUpCountNumericUpDown3.Value;
+                                    자동매수_불타기_이익율 = waterUpRateNumericUpDown3.Value;
+                                    자동매수_불타기_금액 = (int)waterUpCountNumericUpDown3.Value;
                                     if (waterUpRadioButton1.Checked)
-                                        자동매수_물타기_금액 = (decimal)(int)(평가손익 * ((decimal)(int)waterUpPercentNumericUpDown3.Value * 0.01M));
+                                        자동매수_불타기_금액 = (int)(매입금액 * ((int)waterUpPercentNumericUpDown3.Value * 0.01M));
                                 }
                                 else if (waterUpCheckBox4.Checked && 분할매수횟수이익 == 3)
                                 {
-                                    자동매수_물타기_손실별 = waterUpRateNumericUpDown4.Value;
-                                    자동매수_물타기_금액 = (decimal)(int)waterUpCountNumericUpDown4.Value;
+                                    자동매수_불타기_이익율 = waterUpRateNumericUpDown4.Value;
+                                    자동매수_불타기_금액 = (int)waterUpCountNumericUpDown4.Value;
                                     if (waterUpRadioButton1.Checked)
-                                        자동매수_물타기_금액 = (decimal)(int)(평가손익 * ((decimal)(int)waterUpPercentNumericUpDown4.Value * 0.01M));
+                                        자동매수_불타기_금액 = (int)(매입금액 * ((int)waterUpPercentNumericUpDown4.Value * 0.01M));
                                 }
                                 else if (waterUpCheckBox5.Checked && 분할매수횟수이익 == 4)
                                 {
-                                    자동매수_물타기_손실별 = waterUpRateNumericUpDown5.Value;
-                                    자동매수_물타기_금액 = (decimal)(int)waterUpCountNumericUpDown5.Value;
+                                    자동매수_불타기_이익율 = waterUpRateNumericUpDown5.Value;
+                                    자동매수_불타기_금액 = (int)waterUpCountNumericUpDown5.Value;
                                     if (waterUpRadioButton1.Checked)
-                                        자동매수_물타기_금액 = (decimal)(int)(평가손익 * ((decimal)(int)waterUpPercentNumericUpDown5.Value * 0.01M));
+                                        자동매수_불타기_금액 = (int)(매입금액 * ((int)waterUpPercentNumericUpDown5.Value * 0.01M));
                                 }
 
                                 bool 선정여부 = true;
@@ -478,9 +478,9 @@ namespace ZalsaDex
                                 // This is a profit trigger, so the compare is `>=` against the
                                 // stage rate. For example, a setting of 8 fires at a leveraged
                                 // rate of 8 or higher.
-                                if (선정여부 && 조건치 >= 자동매수_물타기_손실별 && (자동매수_물타기_금액) > 0)
+                                if (선정여부 && 조건치 >= 자동매수_불타기_이익율 && (자동매수_불타기_금액) > 0)
                                 {
-                                    decimal 주문수량 = (decimal)(int)(자동매수_물타기_금액) / (decimal)HPCurrent; //주문수량
+                                    decimal 주문수량 = (int)자동매수_불타기_금액 / HPCurrent; //주문수량
 
                                     if (주문수량 > 0)
                                     {
@@ -489,7 +489,7 @@ namespace ZalsaDex
                                         ItemInfo 종목정보 = new ItemInfo(sCode, sName, 포지션);
                                         buyWaterUpItemList.Add(종목정보);
 
-                                        int result_BuyOrder = buyOrder("매수주문(불타기" + 분할매수횟수이익.ToString() + ")", sCode, 주문수량, HPCurrent, 자동매수_물타기_금액, 포지션, 레버리지, false);
+                                        int result_BuyOrder = buyOrder("매수주문(불타기" + 분할매수횟수이익.ToString() + ")", sCode, 주문수량, HPCurrent, 자동매수_불타기_금액, 포지션, 레버리지, false);
                                         if (result_BuyOrder == 0)
                                         {
                                             stockDataGridView["잔고_구분", i].Value = "불타기";
@@ -529,7 +529,6 @@ namespace ZalsaDex
                                 if (sellTypeCheckBox3.Checked) //이익율
                                 {
                                     decimal sellConditionItemTrailingLoss_start = startProfitNumericUpDown3.Value;
-                                    decimal sellConditionItemTrailingLoss_step = stopProfitNumericUpDown3.Value;
 
                                     string trailing_type = stockDataGridView["잔고_구분", i].Value.ToString();
                                     // The trailing-loss state lives in two grid columns. A target
@@ -578,19 +577,16 @@ namespace ZalsaDex
                                             // follow it. The base is the low plus the step as set.
                                             // For example, a low of -12 with a step of 3 gives a
                                             // base of -9.
-                                            decimal targetLPEarn = 평가손익율 + stopProfitNumericUpDown3.Value;
+                                            decimal 스탑기준율 = 평가손익율 + stopProfitNumericUpDown3.Value;
 
                                             stockDataGridView["잔고_목표수익율손실", i].Value = String.Format("{0:F2}", 평가손익율);
-                                            stockDataGridView["잔고_스탑기준율손실", i].Value = String.Format("{0:F2}", targetLPEarn);
+                                            stockDataGridView["잔고_스탑기준율손실", i].Value = String.Format("{0:F2}", 스탑기준율);
 
                                             OrderModel order = Common.orderList.Find(o => o.종목코드.Equals(sCode) && o.포지션.Equals(포지션));
                                             if (order != null)
                                             {
-                                                // The 구분 value is kept unchanged. Only the rates are
-                                                // updated.
-                                                order.구분 = order.구분;
                                                 order.목표수익율손실 = String.Format("{0:F2}", 평가손익율);
-                                                order.스탑기준율손실 = String.Format("{0:F2}", targetLPEarn);
+                                                order.스탑기준율손실 = String.Format("{0:F2}", 스탑기준율);
                                             }
 
                                             saveOrder();
@@ -604,20 +600,20 @@ namespace ZalsaDex
                                         // rate plus step becomes the first base.
                                         if (평가손익율 <= sellConditionItemTrailingLoss_start)
                                         {
-                                            decimal targetLPEarn = 평가손익율 + stopProfitNumericUpDown3.Value;
+                                            decimal 스탑기준율 = 평가손익율 + stopProfitNumericUpDown3.Value;
 
                                             stockDataGridView["잔고_구분", i].Value = "트레일링손실";
                                             stockDataGridView["잔고_목표수익율손실", i].Value = String.Format("{0:F2}", 평가손익율);
                                             // Gray marks a row whose trailing state is active.
                                             stockDataGridView["잔고_구분", i].Style.BackColor = System.Drawing.Color.LightGray;
-                                            stockDataGridView["잔고_스탑기준율손실", i].Value = String.Format("{0:F2}", targetLPEarn);
+                                            stockDataGridView["잔고_스탑기준율손실", i].Value = String.Format("{0:F2}", 스탑기준율);
 
                                             OrderModel order = Common.orderList.Find(o => o.종목코드.Equals(sCode) && o.포지션.Equals(포지션));
                                             if (order != null)
                                             {
                                                 order.구분 = "트레일링손실";
                                                 order.목표수익율손실 = String.Format("{0:F2}", 평가손익율);
-                                                order.스탑기준율손실 = String.Format("{0:F2}", targetLPEarn);
+                                                order.스탑기준율손실 = String.Format("{0:F2}", 스탑기준율);
                                             }
 
                                             saveOrder();
@@ -628,7 +624,6 @@ namespace ZalsaDex
                                 if (sellTypeCheckBox2.Checked) //이익율
                                 {
                                     decimal sellConditionItemTrailingProfit_start = startProfitNumericUpDown.Value;
-                                    decimal sellConditionItemTrailingProfit_step = stopProfitNumericUpDown.Value;
 
                                     string trailing_type = stockDataGridView["잔고_구분", i].Value.ToString();
                                     decimal trailingProfitRate = decimal.Parse(this.stockDataGridView["잔고_목표수익율", i].Value.ToString());
@@ -658,17 +653,16 @@ namespace ZalsaDex
                                         //트레일링 스탑 이익 진행
                                         if (평가손익율 > trailingProfitRate)
                                         {
-                                            decimal targetLPEarn = 평가손익율 + stopProfitNumericUpDown.Value;
+                                            decimal 스탑기준율 = 평가손익율 + stopProfitNumericUpDown.Value;
 
                                             stockDataGridView["잔고_목표수익율", i].Value = String.Format("{0:F2}", 평가손익율);
-                                            stockDataGridView["잔고_스탑기준율", i].Value = String.Format("{0:F2}", targetLPEarn);
+                                            stockDataGridView["잔고_스탑기준율", i].Value = String.Format("{0:F2}", 스탑기준율);
 
                                             OrderModel order = Common.orderList.Find(o => o.종목코드.Equals(sCode) && o.포지션.Equals(포지션));
                                             if (order != null)
                                             {
-                                                order.구분 = order.구분;
                                                 order.목표수익율 = String.Format("{0:F2}", 평가손익율);
-                                                order.스탑기준율 = String.Format("{0:F2}", targetLPEarn);
+                                                order.스탑기준율 = String.Format("{0:F2}", 스탑기준율);
                                             }
 
                                             saveOrder();
@@ -680,19 +674,19 @@ namespace ZalsaDex
                                         // Trailing starts once the rate reaches the start setting.
                                         if (평가손익율 >= sellConditionItemTrailingProfit_start)
                                         {
-                                            decimal targetLPEarn = 평가손익율 + stopProfitNumericUpDown.Value;
+                                            decimal 스탑기준율 = 평가손익율 + stopProfitNumericUpDown.Value;
 
                                             stockDataGridView["잔고_구분", i].Value = "트레일링";
                                             stockDataGridView["잔고_목표수익율", i].Value = String.Format("{0:F2}", 평가손익율);
                                             stockDataGridView["잔고_구분", i].Style.BackColor = System.Drawing.Color.LightGray;
-                                            stockDataGridView["잔고_스탑기준율", i].Value = String.Format("{0:F2}", targetLPEarn);
+                                            stockDataGridView["잔고_스탑기준율", i].Value = String.Format("{0:F2}", 스탑기준율);
 
                                             OrderModel order = Common.orderList.Find(o => o.종목코드.Equals(sCode) && o.포지션.Equals(포지션));
                                             if (order != null)
                                             {
                                                 order.구분 = "트레일링";
                                                 order.목표수익율 = String.Format("{0:F2}", 평가손익율);
-                                                order.스탑기준율 = String.Format("{0:F2}", targetLPEarn);
+                                                order.스탑기준율 = String.Format("{0:F2}", 스탑기준율);
                                             }
 
                                             saveOrder();
@@ -703,12 +697,12 @@ namespace ZalsaDex
                                 //이익실현 (기준보다 크면 주문발생)
                                 if (takeProfitCheckBox.Checked)
                                 {
-                                    decimal 신호등_수익율 = takeProfitNumericUpDown.Value;
+                                    decimal 이익실현_수익율 = takeProfitNumericUpDown.Value;
 
                                     // A flat take-profit: once the leveraged rate reaches the
                                     // setting, the whole available quantity is closed and the row
                                     // loop ends.
-                                    if (평가손익율 >= 신호등_수익율)
+                                    if (평가손익율 >= 이익실현_수익율)
                                     {
                                         OrderModel order = Common.orderList.Find(o => o.종목코드.Equals(sCode) && o.포지션.Equals(포지션));
                                         if (order != null)
@@ -728,9 +722,9 @@ namespace ZalsaDex
 
                                 if (waterResetBuyCheckBox.Checked && 분할매수횟수 > 0)
                                 {
-                                    decimal 신호등_수익율 = waterProfitNumericUpDown.Value;
+                                    decimal 이익실현_수익율 = waterProfitNumericUpDown.Value;
 
-                                    if (평가손익율 >= 신호등_수익율)
+                                    if (평가손익율 >= 이익실현_수익율)
                                     {
                                         OrderModel order = Common.orderList.Find(o => o.종목코드.Equals(sCode) && o.포지션.Equals(포지션));
                                         if (order != null)
@@ -807,7 +801,7 @@ namespace ZalsaDex
                                                         // not of the available quantity. It is computed in
                                                         // double and parsed back to decimal; sellOrder rounds
                                                         // it down to the lot.
-                                                        sellQuantity = decimal.Parse(((double)(double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideCountNumericUpDown1.Value * 0.01)).ToString() ?? "");
+                                                        sellQuantity = decimal.Parse(((double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideCountNumericUpDown1.Value * 0.01)).ToString());
                                                     }
                                                     else
                                                     {
@@ -821,7 +815,7 @@ namespace ZalsaDex
                                                 {
                                                     if (divideRadioButton1.Checked)
                                                     {
-                                                        sellQuantity = decimal.Parse(((double)(double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideCountNumericUpDown2.Value * 0.01)).ToString() ?? "");
+                                                        sellQuantity = decimal.Parse(((double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideCountNumericUpDown2.Value * 0.01)).ToString());
                                                     }
                                                     else
                                                     {
@@ -833,7 +827,7 @@ namespace ZalsaDex
                                                 {
                                                     if (divideRadioButton1.Checked)
                                                     {
-                                                        sellQuantity = decimal.Parse(((double)(double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideCountNumericUpDown3.Value * 0.01)).ToString() ?? "");
+                                                        sellQuantity = decimal.Parse(((double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideCountNumericUpDown3.Value * 0.01)).ToString());
                                                     }
                                                     else
                                                     {
@@ -845,7 +839,7 @@ namespace ZalsaDex
                                                 {
                                                     if (divideRadioButton1.Checked)
                                                     {
-                                                        sellQuantity = decimal.Parse(((double)(double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideCountNumericUpDown4.Value * 0.01)).ToString() ?? "");
+                                                        sellQuantity = decimal.Parse(((double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideCountNumericUpDown4.Value * 0.01)).ToString());
                                                     }
                                                     else
                                                     {
@@ -857,7 +851,7 @@ namespace ZalsaDex
                                                 {
                                                     if (divideRadioButton1.Checked)
                                                     {
-                                                        sellQuantity = decimal.Parse(((double)(double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideCountNumericUpDown5.Value * 0.01)).ToString() ?? "");
+                                                        sellQuantity = decimal.Parse(((double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideCountNumericUpDown5.Value * 0.01)).ToString());
                                                     }
                                                     else
                                                     {
@@ -901,7 +895,7 @@ namespace ZalsaDex
                                                     // The reduced available quantity is written back
                                                     // before the sell is sent, so the next stage and the
                                                     // full-close rules see the lower figure.
-                                                    stockDataGridView["잔고_가능수량", i].Value = (HPableQ - sellQuantity).ToString() ?? "";
+                                                    stockDataGridView["잔고_가능수량", i].Value = (HPableQ - sellQuantity).ToString();
                                                     stockDataGridView["잔고_구분", i].Value = "매도이익";
                                                     stockDataGridView["잔고_구분", i].Style.BackColor = System.Drawing.Color.Yellow;
                                                     stockDataGridView["잔고_분할매도횟수", i].Value = "" + 분할매도횟수;
@@ -911,7 +905,7 @@ namespace ZalsaDex
                                                     {
                                                         order.구분 = "분할매도이익";
                                                         order.분할매도횟수 = "" + 분할매도횟수;
-                                                        order.매매가능수량 = (HPableQ - sellQuantity).ToString() ?? "";
+                                                        order.매매가능수량 = (HPableQ - sellQuantity).ToString();
                                                     }
 
                                                     saveOrder();
@@ -949,7 +943,7 @@ namespace ZalsaDex
                                             {
                                                 if (divideLossRadioButton1.Checked)
                                                 {
-                                                    sellQuantity = decimal.Parse(((double)(double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideLossCountNumericUpDown1.Value * 0.01)).ToString() ?? "");
+                                                    sellQuantity = decimal.Parse(((double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideLossCountNumericUpDown1.Value * 0.01)).ToString());
                                                 }
                                                 else
                                                 {
@@ -961,7 +955,7 @@ namespace ZalsaDex
                                             {
                                                 if (divideLossRadioButton1.Checked)
                                                 {
-                                                    sellQuantity = decimal.Parse(((double)(double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideLossCountNumericUpDown2.Value * 0.01)).ToString() ?? "");
+                                                    sellQuantity = decimal.Parse(((double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideLossCountNumericUpDown2.Value * 0.01)).ToString());
                                                 }
                                                 else
                                                 {
@@ -973,7 +967,7 @@ namespace ZalsaDex
                                             {
                                                 if (divideLossRadioButton1.Checked)
                                                 {
-                                                    sellQuantity = decimal.Parse(((double)(double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideLossCountNumericUpDown3.Value * 0.01)).ToString() ?? "");
+                                                    sellQuantity = decimal.Parse(((double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideLossCountNumericUpDown3.Value * 0.01)).ToString());
                                                 }
                                                 else
                                                 {
@@ -985,7 +979,7 @@ namespace ZalsaDex
                                             {
                                                 if (divideLossRadioButton1.Checked)
                                                 {
-                                                    sellQuantity = decimal.Parse(((double)(double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideLossCountNumericUpDown4.Value * 0.01)).ToString() ?? "");
+                                                    sellQuantity = decimal.Parse(((double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideLossCountNumericUpDown4.Value * 0.01)).ToString());
                                                 }
                                                 else
                                                 {
@@ -997,7 +991,7 @@ namespace ZalsaDex
                                             {
                                                 if (divideLossRadioButton1.Checked)
                                                 {
-                                                    sellQuantity = decimal.Parse(((double)(double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideLossCountNumericUpDown5.Value * 0.01)).ToString() ?? "");
+                                                    sellQuantity = decimal.Parse(((double)decimal.Parse(this.stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", "")) * ((int)divideLossCountNumericUpDown5.Value * 0.01)).ToString());
                                                 }
                                                 else
                                                 {
@@ -1033,7 +1027,7 @@ namespace ZalsaDex
                                                 ItemInfo 종목정보 = new ItemInfo(sCode, sName, 포지션);
                                                 divideLossItemList.Add(종목정보);
 
-                                                stockDataGridView["잔고_가능수량", i].Value = (HPableQ - sellQuantity).ToString() ?? "";
+                                                stockDataGridView["잔고_가능수량", i].Value = (HPableQ - sellQuantity).ToString();
                                                 stockDataGridView["잔고_구분", i].Value = "분할매도손실";
                                                 stockDataGridView["잔고_구분", i].Style.BackColor = System.Drawing.Color.LightCoral;
                                                 stockDataGridView["잔고_분할매도횟수손실", i].Value = "" + count;
@@ -1043,7 +1037,7 @@ namespace ZalsaDex
                                                 {
                                                     order.구분 = "분할매도손실";
                                                     order.분할매도횟수손실 = "" + count;
-                                                    order.매매가능수량 = (HPableQ - sellQuantity).ToString() ?? "";
+                                                    order.매매가능수량 = (HPableQ - sellQuantity).ToString();
                                                 }
 
                                                 saveOrder();
@@ -1096,22 +1090,22 @@ namespace ZalsaDex
                         if (sCode.Equals(this.highMarketDataGridView["거래대금_종목코드", i].Value.ToString()))
                         {
                             decimal 현재가 = price;
-                            decimal 전일대비윣 = (((decimal)price - (decimal)preprice) / (decimal)preprice) * (decimal)100.0;
+                            decimal 전일대비율 = ((price - open24hPrice) / open24hPrice) * 100;
                             // The 24-hour volume in currency multiplied by the last price. The
                             // grid shows it with "N0", so it is rounded to a whole number with
                             // group separators.
-                            decimal 거래대금 = message.volCcy24h * price; //거래대금
+                            decimal 거래대금 = ticker.volCcy24h * price; //거래대금
 
                             this.highMarketDataGridView["거래대금_현재가", i].Value = 현재가;
-                            this.highMarketDataGridView["거래대금_전일대비", i].Value = String.Format("{0:F2}", 전일대비윣);
+                            this.highMarketDataGridView["거래대금_전일대비", i].Value = String.Format("{0:F2}", 전일대비율);
                             this.highMarketDataGridView["거래대금_거래대금", i].Value = String.Format("{0:N0}", 거래대금);
 
                             //디자인 - 색상
-                            if (전일대비윣 > 0)
+                            if (전일대비율 > 0)
                             {
                                 this.highMarketDataGridView["거래대금_전일대비", i].Style.ForeColor = Color.Red;
                             }
-                            else if (전일대비윣 < 0)
+                            else if (전일대비율 < 0)
                             {
                                 this.highMarketDataGridView["거래대금_전일대비", i].Style.ForeColor = Color.Blue;
                             }
