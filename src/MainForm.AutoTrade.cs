@@ -26,10 +26,10 @@ namespace ZalsaDex
         {
             try
             {
-                var kstNow = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+                var now = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                 // The alias and local time are prepended to every message. The message is sent
                 // only when the Telegram option is on and both the token and the chat id are set.
-                message = Constants.PROGRAM_ALIAS + "\n[" + kstNow + "]" + "\n" + message;
+                message = Constants.PROGRAM_ALIAS + "\n[" + now + "]" + "\n" + message;
 
                 if (telegramCheckBox.Checked
                     && !string.IsNullOrEmpty(_tokenValue)
@@ -130,7 +130,6 @@ namespace ZalsaDex
                             // percentage. For example, 80% of 2.5 gives 2.0. sellOrder rounds the
                             // scaled amount down to the lot.
                             매매가능수량 = (decimal)(double.Parse(stockDataGridView["잔고_가능수량", i].Value.ToString().Replace(",", "")) * (sellPer * 0.01));
-                            _ = (decimal)(pv * (sellPer * 0.01));
                         }
                     }
 
@@ -406,16 +405,16 @@ namespace ZalsaDex
                 CommonFunction.WriteMessage(messageTextBox, "[주문단가]" + 단가);
                 CommonFunction.WriteMessage(messageTextBox, "[주문금액]" + 금액);
 
-                string sendTixt = "";
-                sendTixt += "[구분]" + 구분 + "" + "\n";
-                sendTixt += "[종목명]" + 종목명 + "" + "\n";
-                sendTixt += "[포지션]" + 포지션 + "" + "\n";
-                sendTixt += "[주문수량]" + string.Format("{0:G10}", 수량) + "" + "\n";
-                sendTixt += "[주문단가]" + string.Format("{0:G10}", 단가) + "" + "\n";
-                sendTixt += "[주문금액]" + string.Format("{0:G10}", 금액) + "" + "\n";
+                string telegramText = "";
+                telegramText += "[구분]" + 구분 + "" + "\n";
+                telegramText += "[종목명]" + 종목명 + "" + "\n";
+                telegramText += "[포지션]" + 포지션 + "" + "\n";
+                telegramText += "[주문수량]" + string.Format("{0:G10}", 수량) + "" + "\n";
+                telegramText += "[주문단가]" + string.Format("{0:G10}", 단가) + "" + "\n";
+                telegramText += "[주문금액]" + string.Format("{0:G10}", 금액) + "" + "\n";
 
                 string earnRate = "0";      // 수익률
-                string fee = "0";           // 손익금
+                string profitLoss = "0";           // 손익금
                 // For a sale, the rate and P/L are copied from the matching holding (same code and
                 // position) before that holding's row changes. If there is no match, both stay
                 // "0".
@@ -428,7 +427,7 @@ namespace ZalsaDex
                             포지션.Equals(stockDataGridView["잔고_포지션", i].Value.ToString()))
                         {
                             earnRate = stockDataGridView["잔고_수익률", i].Value.ToString();
-                            fee = stockDataGridView["잔고_평가손익", i].Value.ToString();
+                            profitLoss = stockDataGridView["잔고_평가손익", i].Value.ToString();
                             break;
                         }
                     }
@@ -443,16 +442,16 @@ namespace ZalsaDex
                 }
                 autoDataGridView["자동_수익률", 0].Value = earnRate;
                 CommonFunction.WriteMessage(messageTextBox, "[수익률]" + earnRate);
-                sendTixt += "[수익률]" + earnRate + "" + "\n";
+                telegramText += "[수익률]" + earnRate + "" + "\n";
 
-                // fee is already a string here, so {0:G8} does not reformat it.
-                fee = string.Format("{0:G8}", fee);
-                autoDataGridView["자동_손익금", 0].Value = fee;
-                CommonFunction.WriteMessage(messageTextBox, "[손익금]" + fee);
-                sendTixt += "[손익금]" + fee + "" + "\n";
+                // profitLoss is already a string here, so {0:G8} does not reformat it.
+                profitLoss = string.Format("{0:G8}", profitLoss);
+                autoDataGridView["자동_손익금", 0].Value = profitLoss;
+                CommonFunction.WriteMessage(messageTextBox, "[손익금]" + profitLoss);
+                telegramText += "[손익금]" + profitLoss + "" + "\n";
 
                 autoDataGridView.ClearSelection();
-                sendTelegramMessage(sendTixt);
+                sendTelegramMessage(telegramText);
             }
             catch (Exception ex)
             {
@@ -560,25 +559,23 @@ namespace ZalsaDex
 
         private void clockTimer_Tick(object sender, EventArgs e)
         {
-            string nowYMD = DateTime.Now.ToString("MM-dd(ddd) HH:mm:ss");
-            string nowYMD2 = DateTime.Now.ToString("HH:mm:ss");
-            string nowYMD3 = DateTime.Now.ToString("HHmmss");
-            string nowMin = DateTime.Now.ToString("mm");
+            string nowText = DateTime.Now.ToString("MM-dd(ddd) HH:mm:ss");
+            string nowHHmmss = DateTime.Now.ToString("HHmmss");
             string nowSS = DateTime.Now.ToString("ss");
             string 당일청산시간 = allSellDateTimePicker.Value.ToString("HH") + allSellDateTimePicker.Value.ToString("mm");
             string nowHM = DateTime.Now.ToString("HHmm");
 
-            timerLabel.Text = nowYMD;
+            timerLabel.Text = nowText;
 
             // Registration resets 30 seconds into the chosen minute, and only on the tick whose
             // HHmmss is exactly equal. A tick that skips that second misses the reset for the day.
-            string st2 = buyTimePicker1.Value.ToString("HH") + buyTimePicker1.Value.ToString("mm") + "30";
+            string buyResetTime = buyTimePicker1.Value.ToString("HH") + buyTimePicker1.Value.ToString("mm") + "30";
 
 
 
             // Multiples of 500 in HHmmss fall only on whole five-minute marks (for example 120500
             // and 121000), so the account is refreshed every five minutes.
-            if ((isTrading == true) && (int.Parse(nowYMD3) % 500 == 0))
+            if ((isTrading == true) && (int.Parse(nowHHmmss) % 500 == 0))
             {
                 isAccount = true;
                 isAccount2 = true;
@@ -589,7 +586,7 @@ namespace ZalsaDex
             showBalanceSummary();      // 잔고 집계 및 평가손익 표시
 
             // ===> 매수등록 시간 (초기화)
-            if (buyTimeCheckBox.Checked == true && st2.Equals(nowYMD3))
+            if (buyTimeCheckBox.Checked == true && buyResetTime.Equals(nowHHmmss))
             {
                 buyResetItem();
             }
@@ -620,7 +617,7 @@ namespace ZalsaDex
 
             // HHmmss divisible by 5 is the same as the seconds being divisible by 5, so forced
             // closing and stale-order handling run every fifth second.
-            if ((isTrading == true) && (int.Parse(nowYMD3) % 5 == 0))
+            if ((isTrading == true) && (int.Parse(nowHHmmss) % 5 == 0))
             {
                 // ===> 시간청산 프로세스
                 if (timeSellCheckBox.Checked == true)
@@ -678,18 +675,18 @@ namespace ZalsaDex
 
                     if (string.IsNullOrEmpty(tradeTime) == false)
                     {
-                        DateTime dt2 = DateTime.ParseExact(tradeTime, "yyyy-MM-dd HH:mm:ss", null);
+                        DateTime orderTime = DateTime.ParseExact(tradeTime, "yyyy-MM-dd HH:mm:ss", null);
                         string 주문구분 = outstandingDataGridView["미체결_주문구분", i].Value.ToString();
                         string 체결구분 = outstandingDataGridView["미체결_매수매도", i].Value.ToString();
                         if (체결구분.Contains("매수"))
                         {
                             if (buyCancelCheckBox.Checked == true)
                             {
-                                DateTime now2 = dt2.AddSeconds((double)buyWaitSecondNumericUpDown.Value);
+                                DateTime cancelTime = orderTime.AddSeconds((double)buyWaitSecondNumericUpDown.Value);
                                 DateTime now = System.DateTime.Now;
                                 // The order has waited longer than the configured number of
                                 // seconds since it was placed.
-                                if (0 > DateTime.Compare(now2, now))
+                                if (0 > DateTime.Compare(cancelTime, now))
                                 {
                                     string 종목코드 = outstandingDataGridView["미체결_종목코드", i].Value.ToString();
                                     string 종목명 = outstandingDataGridView["미체결_종목명", i].Value.ToString();
@@ -725,9 +722,9 @@ namespace ZalsaDex
                             if (sellCancelCheckBox.Checked == true)
                             {
 
-                                DateTime now2 = dt2.AddSeconds((double)sellWaitSecondNumericUpDown.Value);
+                                DateTime cancelTime = orderTime.AddSeconds((double)sellWaitSecondNumericUpDown.Value);
                                 DateTime now = System.DateTime.Now;
-                                if (0 > DateTime.Compare(now2, now))
+                                if (0 > DateTime.Compare(cancelTime, now))
                                 {
                                     string 종목코드 = outstandingDataGridView["미체결_종목코드", i].Value.ToString();
                                     string 종목명 = outstandingDataGridView["미체결_종목명", i].Value.ToString();
@@ -796,17 +793,14 @@ namespace ZalsaDex
         private decimal getOrderSize(string market, decimal price, decimal totalAmount)
         {
             // totalAmount는 실제 금액인 코인 수량(USDT)
-            OkxModel.OkxTicker okxTicket = Common.marketList.Find(o => o.instId.Equals(market));
+            OkxModel.OkxTicker okxTicker = Common.marketList.Find(o => o.instId.Equals(market));
 
-            // If the market is not in Common.marketList, okxTicket is null and this line throws
+            // If the market is not in Common.marketList, okxTicker is null and this line throws
             // NullReferenceException.
-            decimal lotSz = okxTicket.lotSz;
-            decimal ctVal = okxTicket.ctVal;
+            decimal lotSz = okxTicker.lotSz;
+            decimal ctVal = okxTicker.ctVal;
 
-            decimal retResult = CalcSz(totalAmount, price, ctVal, lotSz);
-
-
-            return retResult;
+            return CalcSz(totalAmount, price, ctVal, lotSz);
         }
 
 
@@ -870,10 +864,10 @@ namespace ZalsaDex
 
                 string mgnMode = marginModeComboBox.Text;
 
-                OkxModel.OkxTicker okxTicket = Common.marketList.Find(o => o.instId.Equals(market));
+                OkxModel.OkxTicker okxTicker = Common.marketList.Find(o => o.instId.Equals(market));
 
-                decimal lotSz = okxTicket.lotSz;
-                decimal ctVal = okxTicket.ctVal;
+                decimal lotSz = okxTicker.lotSz;
+                decimal ctVal = okxTicker.ctVal;
 
                 // The order size is computed in contracts from the quote amount. The reported
                 // amount is recomputed from the rounded size, so it can be less than totalAmount.
@@ -893,10 +887,10 @@ namespace ZalsaDex
                     { "clOrdId", Guid.NewGuid().ToString("N").Substring(0, 32) },
                 };
 
-                string strResp = JsonConvert.SerializeObject(json);
+                string jsonBody = JsonConvert.SerializeObject(json);
                 // Leverage is set before the order request, so the order opens with it.
                 setLeverage(market, leverage.ToString() ?? "", mgnMode, holdSide);
-                OkxModel.ResOkxPlaceOrder resOkxPlaceOrder = JsonConvert.DeserializeObject < OkxModel.ResOkxPlaceOrder>(okxApi.setPlaceOrder(strResp));
+                OkxModel.ResOkxPlaceOrder resOkxPlaceOrder = JsonConvert.DeserializeObject < OkxModel.ResOkxPlaceOrder>(okxApi.setPlaceOrder(jsonBody));
 
                 // Code "0" means the order was accepted. A rejected order is still logged with the
                 // failure message and returns 2, as sellOrder does.

@@ -35,7 +35,7 @@ namespace ZalsaDex
                 // Parsed with the invariant culture so a signal price like "0.0512" reads the same
                 // on any Windows locale; a non-numeric price throws and lands in the catch block.
                 decimal buyPrice = decimal.Parse(wsData.price, CultureInfo.InvariantCulture);
-                int buyLevverage = (int)stockLeverageNumericUpDown.Value;
+                int buyLeverage = (int)stockLeverageNumericUpDown.Value;
 
                 double currentBTCPrice;
                 // The result is ignored if parsing fails; currentBTCPrice then stays 0 and nothing
@@ -56,12 +56,12 @@ namespace ZalsaDex
                         string code = buyMarketDataGridView["매수_종목코드", rowindex].Value?.ToString() ?? "";
                         if (종목코드.Equals(code))
                         {
-                            string levverage = buyMarketDataGridView["매수_레버리지", rowindex].Value?.ToString() ?? "";
+                            string leverage = buyMarketDataGridView["매수_레버리지", rowindex].Value?.ToString() ?? "";
                             // A whole-number leverage such as "10" is taken by int.TryParse; a
                             // value like "12.7" falls back to the decimal parse and is truncated
-                            // to 12. If both parses fail, buyLevverage is left as whatever the
+                            // to 12. If both parses fail, buyLeverage is left as whatever the
                             // failed int.TryParse wrote, which is 0.
-                            if (!int.TryParse(levverage, out buyLevverage) && decimal.TryParse(levverage, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal levverageDecimal)) { buyLevverage = (int)levverageDecimal; }
+                            if (!int.TryParse(leverage, out buyLeverage) && decimal.TryParse(leverage, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal leverageDecimal)) { buyLeverage = (int)leverageDecimal; }
                             break;
                         }
                     }
@@ -217,7 +217,7 @@ namespace ZalsaDex
                                 decimal buyAmount = purchaseValue / buyPrice;
                                 // Only a return value of 0 from buyOrder is treated as success.
                                 // The count, the saved order and any reverse order depend on it.
-                                if (buyAmount > 0 && buyOrder("매수주문(트레이딩뷰)", 종목코드, buyAmount, buyPrice, purchaseValue, wsData.position, buyLevverage, false) == 0)
+                                if (buyAmount > 0 && buyOrder("매수주문(트레이딩뷰)", 종목코드, buyAmount, buyPrice, purchaseValue, wsData.position, buyLeverage, false) == 0)
                                 {
                                     //트레이딩뷰 분할매수 이고 처음이 아니면 저장
                                     if (tradingViewFind)
@@ -290,7 +290,7 @@ namespace ZalsaDex
                                                     decimal amount = purchaseValue / buyPrice;
                                                     if (amount > 0)
                                                     {
-                                                        buyOrder("매수주문(반대)", 종목코드, amount, buyPrice, reversePurchaseValue, waterReversePosition, buyLevverage, false);
+                                                        buyOrder("매수주문(반대)", 종목코드, amount, buyPrice, reversePurchaseValue, waterReversePosition, buyLeverage, false);
                                                     }
                                                 }
                                             }
@@ -404,15 +404,15 @@ namespace ZalsaDex
             {
                 g.Clear(SystemColors.Control);
                 g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-                int t    = 7;
+                int penWidth = 7;
                 // The rectangle is inset by half the pen width plus 2 pixels so the 7-pixel stroke
                 // is not clipped at the edges of the 64-pixel bitmap.
-                var rect = new Rectangle(t / 2 + 2, t / 2 + 2, size - t - 4, size - t - 4);
+                var rect = new Rectangle(penWidth / 2 + 2, penWidth / 2 + 2, size - penWidth - 4, size - penWidth - 4);
                 // 배경 원 (연회색)
-                using (var bgPen = new Pen(Color.FromArgb(220, 220, 220), t))
+                using (var bgPen = new Pen(Color.FromArgb(220, 220, 220), penWidth))
                     g.DrawEllipse(bgPen, rect);
                 // 회전 아크 (파란색, 양 끝 둥글게)
-                using (var arcPen = new Pen(Color.FromArgb(52, 152, 219), t)
+                using (var arcPen = new Pen(Color.FromArgb(52, 152, 219), penWidth)
                     { StartCap = System.Drawing.Drawing2D.LineCap.Round,
                       EndCap   = System.Drawing.Drawing2D.LineCap.Round })
                     g.DrawArc(arcPen, rect, _spinnerAngle, 100);
@@ -523,11 +523,11 @@ namespace ZalsaDex
                         int addRowIndex = 0;
                         foreach (OkxModel.OkxBalance balance in resultBalance.data)
                         {
-                            foreach (OkxModel.OkxBalanceDetails coins in balance.details)
+                            foreach (OkxModel.OkxBalanceDetails detail in balance.details)
                             {
                                 assetDataGridView.Rows.Add();
-                                assetDataGridView["자산_타입", addRowIndex].Value = coins.ccy;
-                                assetDataGridView["자산_잔액", addRowIndex].Value = coins.eq;
+                                assetDataGridView["자산_타입", addRowIndex].Value = detail.ccy;
+                                assetDataGridView["자산_잔액", addRowIndex].Value = detail.eq;
                                 addRowIndex++;
                             }
                         }
@@ -694,7 +694,7 @@ namespace ZalsaDex
                     for (int rowindex = 0; rowindex < buyMarketDataGridView.RowCount; rowindex++)
                     {
                         string code = buyMarketDataGridView["매수_종목코드", rowindex].Value?.ToString() ?? "";
-                        string levverage = buyMarketDataGridView["매수_레버리지", rowindex].Value?.ToString() ?? "";
+                        string leverage = buyMarketDataGridView["매수_레버리지", rowindex].Value?.ToString() ?? "";
                         if (!string.IsNullOrEmpty(code))
                         {
                             //거래대금 grid에 등록된 경우
@@ -709,7 +709,7 @@ namespace ZalsaDex
                                 {
                                     highMarketDataGridView["거래대금_구분", rowindex2].Value = "매수종목";
                                     highMarketDataGridView["거래대금_구분", rowindex2].Style.BackColor = Color.Yellow;
-                                    highMarketDataGridView["거래대금_레버리지", rowindex2].Value = levverage;
+                                    highMarketDataGridView["거래대금_레버리지", rowindex2].Value = leverage;
                                     find = true;
                                     break;
                                 }
@@ -726,7 +726,7 @@ namespace ZalsaDex
                                 {
                                     price = ticker.last == null ? 0 : decimal.Parse(ticker.last, CultureInfo.InvariantCulture);
                                     change = ticker.change24h;
-                                    volume = ticker.volumn;
+                                    volume = ticker.volume;
                                 }
 
                                 Common.coinHighList.Add(code);
@@ -742,7 +742,7 @@ namespace ZalsaDex
                                 highMarketDataGridView["거래대금_거래대금", 0].Value = string.Format("{0:N0}", volume);
                                 highMarketDataGridView["거래대금_구분", 0].Style.BackColor = Color.Yellow;
                                 highMarketDataGridView["거래대금_매수", 0].Value = "Open";
-                                highMarketDataGridView["거래대금_레버리지", 0].Value = levverage;
+                                highMarketDataGridView["거래대금_레버리지", 0].Value = leverage;
                                 if (change > 0)
                                 {
                                     highMarketDataGridView["거래대금_전일대비", 0].Style.ForeColor = Color.Red;

@@ -63,9 +63,9 @@ namespace ZalsaDex
 
                     // Turnover in quote terms is base-currency volume times the last price, e.g.
                     // 2,000 coins at 3.5 gives 7,000. This is the key the list is ranked by.
-                    var volumn = item.volCcy24h * last;
+                    var volume = item.volCcy24h * last;
 
-                    item.volumn = volumn;
+                    item.volume = volume;
                 }
 
                 // 상품정보조회
@@ -111,7 +111,7 @@ namespace ZalsaDex
                 }
 
                 // 금일거래량 내림 차순
-                var marketList = Common.marketList.OrderByDescending(p => p.volumn).ToList();
+                var marketList = Common.marketList.OrderByDescending(p => p.volume).ToList();
                 Common.marketList = marketList;
 
                 if (buyItemUseCheckBox.Checked)
@@ -128,7 +128,7 @@ namespace ZalsaDex
 
                             if (item.instId.Equals(buyMarketCode))
                             {
-                                var isAdd = false;
+                                var isListed = false;
 
                                 // A buy target already in the turnover grid is only relabelled and
                                 // given its leverage; a new row is inserted only when no row has
@@ -142,18 +142,17 @@ namespace ZalsaDex
                                         highMarketDataGridView["거래대금_구분", j].Style.BackColor = Color.Yellow;
                                         highMarketDataGridView["거래대금_레버리지", j].Value = buyLeverage;
 
-                                        isAdd = true;
+                                        isListed = true;
                                         break;
                                     }
                                 }
-                                if (!isAdd)
+                                if (!isListed)
                                 {
                                     // 매수종목 대상에서 누락되어 표시한것 같아 누락시 표시
                                     var last = item.last == null ? 1 : Decimal.Parse(item.last, CultureInfo.InvariantCulture);
                                     var code = item.instId;
-                                    var cur = last;
                                     var chg = item.change24h;
-                                    var amt = item.volumn;
+                                    var amt = item.volume;
 
                                     // The code is remembered in coinHighList, which getRsiList
                                     // merges with the account markets; the list is reset at the
@@ -168,7 +167,7 @@ namespace ZalsaDex
                                     highMarketDataGridView["거래대금_시간", 0].Value = DateTime.Now.ToString("HH:mm:ss");
                                     highMarketDataGridView["거래대금_종목명", 0].Value = code.Trim();
                                     highMarketDataGridView["거래대금_종목코드", 0].Value = buyMarketCode.Trim();
-                                    highMarketDataGridView["거래대금_현재가", 0].Value = String.Format("{0:G8}", cur);
+                                    highMarketDataGridView["거래대금_현재가", 0].Value = String.Format("{0:G8}", last);
                                     highMarketDataGridView["거래대금_전일대비", 0].Value = String.Format("{0:F2}", chg);
                                     highMarketDataGridView["거래대금_거래대금", 0].Value = String.Format("{0:N0}", amt);
                                     // This cell is set twice; the later "Open" value is the one
@@ -204,9 +203,8 @@ namespace ZalsaDex
                 foreach (OkxModel.OkxTicker item in Common.marketList)
                 {
                     var last = item.last == null ? 1 : Decimal.Parse(item.last, CultureInfo.InvariantCulture);
-                    var cur = last;
                     var chg = item.change24h;
-                    decimal? vol = item.volumn;
+                    decimal? vol = item.volume;
 
                     // idx counts up from 0, so each insert goes to the end and row order matches
                     // the sorted list.
@@ -216,7 +214,7 @@ namespace ZalsaDex
                     tickerDataGridView["종목_종목추가", idx].Value = "종목추가";
                     tickerDataGridView["종목_조회시간", idx].Value = DateTime.Now.ToString("HH:mm:ss");
                     tickerDataGridView["종목_종목명", idx].Value = item.instId;
-                    tickerDataGridView["종목_현재가", idx].Value = cur;
+                    tickerDataGridView["종목_현재가", idx].Value = last;
                     tickerDataGridView["종목_전일대비", idx].Value = String.Format("{0:F2}", chg);
                     tickerDataGridView["종목_거래대금", idx].Value = String.Format("{0:N0}", vol);
                     tickerDataGridView["종목_종목코드", idx].Value = item.instId;
@@ -268,10 +266,10 @@ namespace ZalsaDex
         /// <summary>
         /// [종목코드] 종목명을 구한다.
         /// </summary>
-        private string getMarketName(string maket)
+        private string getMarketName(string market)
         {
             string retVal = "";
-            var item = Common.marketList.Find(delegate (OkxModel.OkxTicker o) { return o.instId == maket; });
+            var item = Common.marketList.Find(delegate (OkxModel.OkxTicker o) { return o.instId == market; });
             if (item != null)
             {
                 retVal = item.instId;
@@ -327,13 +325,13 @@ namespace ZalsaDex
         /// <summary>
         /// [Ticker] 종목를 구한다.
         /// </summary>
-        private OkxModel.OkxTicker getTicker(string maket)
+        private OkxModel.OkxTicker getTicker(string market)
         {
             var tickerData = new OkxModel.OkxTicker();
             try
             {
 
-                var ticker = okxApi.getTicker(maket);
+                var ticker = okxApi.getTicker(market);
                 var data = ticker.data;
 
                 // Only the last element of the response is kept; with an empty response the blank
@@ -343,11 +341,11 @@ namespace ZalsaDex
                     tickerData = item;
                 }
 
-                var instrument = okxApi.getInstrument(maket);
+                var instrument = okxApi.getInstrument(market);
 
                 foreach (OkxModel.OkxInstrument item2 in instrument.data)
                 {
-                    if (maket.Equals(item2.instId))
+                    if (market.Equals(item2.instId))
                     {
                         // 최소주문수량
                         decimal lotSz = item2.lotSz == null ? 0M : Decimal.Parse(item2.lotSz, CultureInfo.InvariantCulture);

@@ -119,17 +119,17 @@ namespace ZalsaDex
 
                 // Closing a long needs a sell and closing a short needs a buy; any other holdSide
                 // leaves side empty and the request is still sent.
-                String openSellType = "";
+                String side = "";
                 if ("long".Equals(holdSide))
                 {
-                    openSellType = "sell";
+                    side = "sell";
                 }
                 else if ("short".Equals(holdSide))
                 {
-                    openSellType = "buy";
+                    side = "buy";
                 }
 
-                String optionType = optionSellComboBox.Text;
+                String ordType = optionSellComboBox.Text;
                 String marginModeText = marginModeComboBox.Text;
 
                 //보유종목에 값이 있으면 보유종목 정보 기준으로 수행
@@ -155,14 +155,14 @@ namespace ZalsaDex
                 // including the manual close from the balance grid, uses the selected option type.
                 if ("시장가매도".Equals(orderType))
                 {
-                    optionType = "market";
+                    ordType = "market";
                 }
                 else
                 {
                     // Limit types are stored in the combo box as "value:label" text; only the part
                     // before the first colon is sent as ordType, and text without a colon is sent
                     // whole.
-                    optionType = optionType.Split(':')[0];
+                    ordType = ordType.Split(':')[0];
                 }
 
                 // 매도수량을 종목의 lotSz 단위로 내림 (전량 청산 수량은 그대로)
@@ -174,9 +174,9 @@ namespace ZalsaDex
                 {
                     { "instId", market },
                     { "tdMode", marginModeText },
-                    { "side", openSellType },
+                    { "side", side },
                     { "posSide", holdSide },
-                    { "ordType", optionType },
+                    { "ordType", ordType },
                     { "sz", volume },
                     { "px", price },
                     { "clOrdId", Guid.NewGuid().ToString("N").Substring(0, 32) }

@@ -378,7 +378,7 @@ namespace ZalsaDex
                 // Both replacements remove every occurrence in the ticker, not only the trailing
                 // one.
                 string ticker = wsData.ticker.Replace(".P", "").Replace("USDT", "");
-                string InstId = ticker + "-USDT-SWAP";  // 선물(SWAP) 고정
+                string instId = ticker + "-USDT-SWAP";  // 선물(SWAP) 고정
                 if (isTrading == true && autoSellCheckBox.Checked == true)
                 {
                     for (int i = 0; i < stockDataGridView.RowCount; ++i)
@@ -399,7 +399,7 @@ namespace ZalsaDex
                             // A row is closed only when both the instrument id and the long/short
                             // side match the signal. The signal's position is already lower-cased
                             // by the caller, so grid values must also be lower-case to match.
-                            if (!InstId.Equals(gridInstId)) continue;
+                            if (!instId.Equals(gridInstId)) continue;
                             if (gridPosition != wsData.position) continue;
 
                             // The signal price is parsed with the invariant culture. The grid
@@ -407,7 +407,7 @@ namespace ZalsaDex
                             // commas.
                             decimal sellingPrice = decimal.Parse(wsData.price, CultureInfo.InvariantCulture);
                             decimal haveAmt = decimal.Parse(stockDataGridView["잔고_보유수량", i].Value.ToString().Replace(",", ""));
-                            decimal selableAmt = decimal.Parse(stockDataGridView["잔고_가능수량", i].Value.ToString().Replace(",", ""));
+                            decimal sellableAmt = decimal.Parse(stockDataGridView["잔고_가능수량", i].Value.ToString().Replace(",", ""));
                             decimal buyingPrice = decimal.Parse(stockDataGridView["잔고_매입가", i].Value.ToString().Replace(",", ""));
                             decimal buyingTotal = decimal.Parse(stockDataGridView["잔고_매입금액", i].Value.ToString().Replace(",", ""));
                             int currLever = int.Parse(stockDataGridView["잔고_레버리지", i].Value.ToString().Replace(",", ""));
@@ -422,13 +422,13 @@ namespace ZalsaDex
                             // sell (0) has already refreshed the grid and order list from the
                             // exchange, so row i may now hold another position; only a refused
                             // sell (2) is marked here, and any other result leaves them unchanged.
-                            int sellResult = sellOrder("매도주문(트레이딩뷰)", InstId, selableAmt, sellingPrice, gridPosition, false);
+                            int sellResult = sellOrder("매도주문(트레이딩뷰)", instId, sellableAmt, sellingPrice, gridPosition, false);
                             if(sellResult == 2)
                             {
                                 // Zeroes the tradable quantity on the cached order and on the grid
                                 // row right away. A repeated close signal therefore finds nothing
                                 // left to sell until the balance is refreshed.
-                                var foundItem = Common.orderList.Find(o => o.종목코드.Equals(InstId) && o.포지션.Equals(gridPosition));
+                                var foundItem = Common.orderList.Find(o => o.종목코드.Equals(instId) && o.포지션.Equals(gridPosition));
                                 if (foundItem != null) foundItem.매매가능수량 = "0";
                                 // 잔고 그리드 가능수량 즉시 반영 (체결 확인 대기 없이)
                                 stockDataGridView["잔고_가능수량", i].Value = "0";

@@ -324,7 +324,7 @@ namespace ZalsaDex
             public string high24h { get; set; }
             public string low24h { get; set; }
             /// <summary>
-            /// volCcy24h, vol24h, volumn, change24h, lotSz and ctVal are decimal, and any of them
+            /// volCcy24h, vol24h, volume, change24h, lotSz and ctVal are decimal, and any of them
             /// missing from a message stays at zero, so a zero here can mean absent rather than a
             /// real value.
             /// </summary>
@@ -334,10 +334,10 @@ namespace ZalsaDex
             public string sodUtc8 { get; set; }
             public string ts { get; set; }
             /// <summary>
-            /// volumn and change24h are kept on the same shape as the streamed ticker, so one
+            /// volume and change24h are kept on the same shape as the streamed ticker, so one
             /// OkxTicker list serves both the REST response and WsMarketChannel.
             /// </summary>
-            public decimal volumn { get; set; }
+            public decimal volume { get; set; }
             public decimal change24h { get; set; }
             /// <summary>
             /// lotSz and ctVal are decimal here but strings on OkxInstrument, so values copied
