@@ -205,7 +205,7 @@ namespace ZalsaDex
                     return;
                 }
                 // 현금 주문가능 금액
-                decimal 추정예탁자산총액 = (decimal.Parse(amountLabel1.Text.ToString().Replace(",", "")));
+                decimal 추정예탁자산총액 = decimal.Parse(amountLabel1.Text.Replace(",", ""));
                 // 매입금액 총액
                 decimal 매입금액합계 = 0;
                 // 평가손익 총액

@@ -70,7 +70,7 @@ namespace ZalsaDex
                 // 1. 자동매수 체크 여부
                 if (autoBuyCheckBox.Checked)
                 {
-                    bool state = true;
+                    bool canBuy = true;
                     bool tradingViewFind = false;
                     int tradingViewBuyCount = 0;
 
@@ -82,11 +82,11 @@ namespace ZalsaDex
                         if (int.Parse(buy_time_start) <= int.Parse(now_time) && int.Parse(now_time) <= int.Parse(buy_time_end))
                         {
                             // 시작 시간이 종료 시간보다 앞선 경우 정상 처리
-                            state = true;
+                            canBuy = true;
                         }
                         else
                         {
-                            state = false;
+                            canBuy = false;
                         }
                     }
                     else if (int.Parse(buy_time_start) > int.Parse(buy_time_end))
@@ -94,11 +94,11 @@ namespace ZalsaDex
                         // 시작 시간이 종료 시간보다 이후일 경우 처리
                         if (int.Parse(buy_time_start) <= int.Parse(now_time) || int.Parse(now_time) <= int.Parse(buy_time_end))
                         {
-                            state = true;
+                            canBuy = true;
                         }
                         else
                         {
-                            state = false;
+                            canBuy = false;
                         }
                     }
                     // When isTrading is false, nothing is ordered and the method still returns 0.
@@ -108,7 +108,7 @@ namespace ZalsaDex
                         // split buy replaces it below.
                         decimal purchaseValue = onceAmountNumericUpDown.Value;
                         //분할매수 했을때 추가 매수인지 확인
-                        decimal purchasePriceBefore = 0;
+                        decimal heldPurchaseAmount = 0;
                         if (tradingviewCheckBox.Checked)
                         {
                             for (int rowindex = 0; rowindex < stockDataGridView.RowCount; rowindex++)
@@ -120,7 +120,7 @@ namespace ZalsaDex
                                 {
                                     // The held purchase amount is read from display text, so the
                                     // thousands separators are removed before parsing.
-                                    purchasePriceBefore = decimal.Parse(stockDataGridView["잔고_매입금액", rowindex].Value.ToString().Replace(",", ""));
+                                    heldPurchaseAmount = decimal.Parse(stockDataGridView["잔고_매입금액", rowindex].Value.ToString().Replace(",", ""));
                                     // The count comes from the saved order when there is one: a
                                     // split buy updates the order, and the grid only catches up on
                                     // the next balance refresh.
@@ -136,19 +136,19 @@ namespace ZalsaDex
                                         // 40% gives (int)(250 * 0.40) = 100 USDT. The result is
                                         // truncated to whole USDT, so a very small position can
                                         // produce 0, and then no order is placed.
-                                        purchaseValue = (int)(purchasePriceBefore * ((int)tradingviewPercentNumericUpDown.Value * 0.01m));
+                                        purchaseValue = (int)(heldPurchaseAmount * ((int)tradingviewPercentNumericUpDown.Value * 0.01m));
                                     }
                                     //트레이딩뷰 매수설정 초과 시도금액 체크
                                     decimal tradingviewMaxUsdtBefore = tradingviewMaxNumericUpDown.Value;
                                     int tradingviewMaxCount = (int)tradingviewMaxCountNumericUpDown.Value;
                                     // Once the held amount is already above the maximum, any
                                     // further split buy for this coin and side is refused.
-                                    if (tradingviewMaxCheckBox.Checked && purchasePriceBefore > tradingviewMaxUsdtBefore)
+                                    if (tradingviewMaxCheckBox.Checked && heldPurchaseAmount > tradingviewMaxUsdtBefore)
                                     {
                                         CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
                                         CommonFunction.WriteMessage(messageTextBox, "[트레이딩뷰 주문]트레이딩뷰 분할매수 최대한도를 초과 하였습니다.");
                                         CommonFunction.WriteMessage(messageTextBox, "[종목명]" + wsData.ticker);
-                                        state = false;
+                                        canBuy = false;
                                         tradingViewFind = false;
                                         break;
                                     }
@@ -158,7 +158,7 @@ namespace ZalsaDex
                                         CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
                                         CommonFunction.WriteMessage(messageTextBox, "[트레이딩뷰 주문]트레이딩뷰 분할매수 최대횟수를 초과 하였습니다.");
                                         CommonFunction.WriteMessage(messageTextBox, "[종목명]" + wsData.ticker);
-                                        state = false;
+                                        canBuy = false;
                                         tradingViewFind = false;
                                         break;
                                     }
@@ -181,7 +181,7 @@ namespace ZalsaDex
                             {
                                 if (종목코드.Equals(stockDataGridView["잔고_종목코드", rowindex].Value.ToString()) && wsData.position.Equals(stockDataGridView["잔고_포지션", rowindex].Value.ToString()))
                                 {
-                                    state = false;
+                                    canBuy = false;
                                     break;
                                 }
                             }
@@ -189,7 +189,7 @@ namespace ZalsaDex
                             {
                                 if (종목코드.Equals(outstandingDataGridView["미체결_종목코드", rowindex].Value.ToString()) && wsData.position.Equals(outstandingDataGridView["미체결_포지션", rowindex].Value.ToString()))
                                 {
-                                    state = false;
+                                    canBuy = false;
                                     break;
                                 }
                             }
@@ -203,11 +203,11 @@ namespace ZalsaDex
                         // additions to an existing split-bought position are exempt.
                         if (!tradingViewFind && totalHoldCount >= totalCount)
                         {
-                            state = false;
+                            canBuy = false;
                         }
 
                         // 7. 자동매수 체크
-                        if (state && autoBuyCheckBox.Checked)
+                        if (canBuy && autoBuyCheckBox.Checked)
                         {
                             if (purchaseValue > 0 && buyPrice != 0)
                             {
@@ -279,7 +279,7 @@ namespace ZalsaDex
                                                 decimal reversePurchaseValue = (int)waterReverseCountNumericUpDown.Value;
                                                 if (waterReverseRadioButton1.Checked)
                                                 {
-                                                    reversePurchaseValue = (int)(purchasePriceBefore * ((int)waterReversePercentNumericUpDown.Value * 0.01m));
+                                                    reversePurchaseValue = (int)(heldPurchaseAmount * ((int)waterReversePercentNumericUpDown.Value * 0.01m));
                                                 }
                                                 if (reversePurchaseValue > 0 && buyPrice != 0)
                                                 {
@@ -575,12 +575,12 @@ namespace ZalsaDex
                                 // exist, which is why the message asks that they be cleared first.
                                 if (result == DialogResult.Yes)
                                 {
-                                    string thisParam = JsonConvert.SerializeObject(new Dictionary<string, object>()
+                                    string posModeParam = JsonConvert.SerializeObject(new Dictionary<string, object>()
                                     {
                                         { "posMode", "long_short_mode" }
                                     });
-                                    OkxModel.ResOkxLeverage result2 = okxApi.setPositionMode(thisParam);
-                                    if (!"0".Equals(result2.code))
+                                    OkxModel.ResOkxLeverage posModeResult = okxApi.setPositionMode(posModeParam);
+                                    if (!"0".Equals(posModeResult.code))
                                     {
                                         CommonFunction.WriteMessage(messageTextBox, "-------------------------------------------");
                                         CommonFunction.WriteMessage(messageTextBox, "포지션모드 변경에 실패하였습니다.");

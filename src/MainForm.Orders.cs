@@ -275,7 +275,7 @@ namespace ZalsaDex
                 // text-changed event finishes, and the typed text is not matched.
                 BeginInvoke(new Action(() =>
                 {
-                    var result = System.Windows.Forms.MessageBox.Show(this, "먼저 OKX 로그인 하시기 바랍니다.", "", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    MessageBox.Show(this, "먼저 OKX 로그인 하시기 바랍니다.", "", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }));
                 return;
             }

@@ -108,8 +108,7 @@ namespace ZalsaDex
                 string body = "";
 
                 string res = requestAPI(HttpMethod.Get, url, queryString, body);
-                var t = JsonConvert.DeserializeObject<ResOkxCandle>(res);
-                return t;
+                return JsonConvert.DeserializeObject<ResOkxCandle>(res);
             }
             catch (Exception ex)
             {
@@ -189,8 +188,7 @@ namespace ZalsaDex
             string body = "";
             string res = requestAPI(HttpMethod.Get, url, queryString, body);
             Console.WriteLine("[getPendingOrders]" + res);
-            var t = JsonConvert.DeserializeObject<ResOkxOrder>(res);
-            return t;
+            return JsonConvert.DeserializeObject<ResOkxOrder>(res);
         }
 
         public ResOkxOrder getHistoryOrders()
@@ -200,8 +198,7 @@ namespace ZalsaDex
             string body = "";
             string res = requestAPI(HttpMethod.Get, url, queryString, body);
             Console.WriteLine("[getHistoryOrders]" + res);
-            var t = JsonConvert.DeserializeObject<ResOkxOrder>(res);
-            return t;
+            return JsonConvert.DeserializeObject<ResOkxOrder>(res);
         }
 
         public ResOkxOrder getHistoryPosition()
@@ -211,8 +208,7 @@ namespace ZalsaDex
             string body = "";
             string res = requestAPI(HttpMethod.Get, url, queryString, body);
             Console.WriteLine("[getHistoryPosition]" + res);
-            var t = JsonConvert.DeserializeObject<ResOkxOrder>(res);
-            return t;
+            return JsonConvert.DeserializeObject<ResOkxOrder>(res);
         }
 
         public string setCancelOrder(string body)

@@ -213,6 +213,8 @@ namespace ZalsaDex.Tests
 
         private static readonly string[] Secrets = { "acc-key-1234567", "sec-key-7654321", "pass-phrase-1", "123456:bot-token", "987654321", "APPROVE-1234" };
         private static readonly string[] Boxes = { "accessKeyTextBox", "secretKeyTextBox", "passPhraseTextBox", "telegramTokenTextBox", "telegramChatIdTextBox", "approveKeyTextBox" };
+        /// <summary>The settings file keeps the first names of the two OKX key boxes as its keys.</summary>
+        private static readonly string[] ConfigKeys = { "upbitAccessKeyTextBox", "upbitSecretKeyTextBox", "passPhraseTextBox", "telegramTokenTextBox", "telegramChatIdTextBox", "approveKeyTextBox" };
         private static readonly string[] Fields = { "_accessKeyValue", "_secretKeyValue", "_passPhraseValue", "_tokenValue", "_chatIdValue", "_approveKeyValue" };
 
         private static JObject SaveSettings()
@@ -265,7 +267,7 @@ namespace ZalsaDex.Tests
         public void PlainSettingsFileLoaded()
         {
             var json = SaveSettings();
-            for (int i = 0; i < Boxes.Length; i++) json[Boxes[i]] = Secrets[i];
+            for (int i = 0; i < ConfigKeys.Length; i++) json[ConfigKeys[i]] = Secrets[i];
             json["isEncrypted"] = false;
             json["configVersion"] = 1;
             File.WriteAllText(Constants.CONFIG_FILE_PATH, json.ToString());
